@@ -101,7 +101,6 @@ namespace ToPC.Tests
             // RunToPcBdsql no ERP (CFGERPCode 3): campos, vendedor, 'N', sinal e terminal, numa transacção.
             cDatabase.pSetParValue("CFGERPConnection", TestEnvironment.Odbc("erp.db"));
             Assert.True(cDatabase.ERP_Connect(ref sMsg), sMsg);
-            Assert.True(cDatabase.ERP_RunQryNoResult(TestEnvironment.CreateTableSql("DIA", "VND", "SYNCR", "TIPO", "TERM"), ref sMsg), sMsg);
             string sQry = cDefinitions.Construct_INSERT_SQL(dv, "DIA", out int iColCount, true, false, false, "", "");
             Assert.Equal(2, iColCount);
             Assert.True(cDatabase.ERP_BeginTransaction(out sMsg));
@@ -119,21 +118,25 @@ namespace ToPC.Tests
             // Base standard sem terminal: campos, vendedor e 'N'.
             cDatabase.pSetParValue("CFGSTDConnection", TestEnvironment.Odbc("std.db"));
             Assert.True(cDatabase.STD_Connect(ref sMsg), sMsg);
-            cDatabase.STD_RunQryNoResult(TestEnvironment.CreateTableSql("DIA", "VND", "SYNCR"), ref sMsg);
             Assert.True(cDatabase.STD_BeginTransaction(ref sMsg));
             Assert.True(cDatabase.STD_RunQryNoResult(string.Format(cDefinitions.Construct_INSERT_SQL(dv, "DIA", out iColCount, false, false, false, "", ""), sFields + ", 'V1', 'N'"), ref sMsg), sMsg);
             cDatabase.STD_RollBackTransaction();
-            Assert.True(cDatabase.STD_RunQryNoResult("INSERT INTO MSDIA (DIADTI) SELECT 'x' WHERE (SELECT count(*) FROM MSDIA) = 0", ref sMsg));
             cDatabase.STD_Disconnect(ref sMsg);
+            cSQLiteDatabase dbStd = new cSQLiteDatabase();
+            dbStd.OpenDatabase(Path.Combine(TestEnvironment.sFolder, "std.db"), cSQLiteDatabase.eOpenMode.OpenReadWrite);
+            DataTable dtStd = null;
+            dbStd.ExecuteQuery("SELECT count(*) FROM MSDIA", ref dtStd);
+            dbStd.CloseDatabase();
+            Assert.Equal(0L, dtStd.Rows[0][0]);
 
             // SyncTransferToPc no backoffice: campos, 'N' e terminal destino.
             Assert.True(cDatabase.BO_Connect(ref sMsg), sMsg);
-            cDatabase.BO_RunQryNoResult(TestEnvironment.CreateTableSql("DIA", "SYNCR", "TERM"), out sMsg);
             Assert.True(cDatabase.BO_BeginTransaction(ref sMsg));
-            Assert.True(cDatabase.BO_RunQryNoResult(string.Format(cDefinitions.Construct_INSERT_SQL(dv, "DIA", out iColCount, false, true, false, "", ""), sFields + ",'N'," + 7), out sMsg), sMsg);
+            string sBO = cDefinitions.Construct_INSERT_SQL(TestEnvironment.Fields("DCP"), "DCP", out iColCount, false, true, false, "", "");
+            Assert.True(cDatabase.BO_RunQryNoResult(string.Format(sBO, "'2026', 'FT', 'A', 1, 1, 'NU', 10.5, '', ''" + ",'N'," + 7), out sMsg), sMsg);
             Assert.True(cDatabase.BO_Commit(ref sMsg));
             Assert.True(cDatabase.BO_Rollback(ref sMsg));
-            Assert.Equal("1", cDatabase.BO_RunQryWithResult("SELECT count(*) FROM MSDIA WHERE DIATERM = 7", out sMsg).Rows[0][0].ToString());
+            Assert.Equal("1", cDatabase.BO_RunQryWithResult("SELECT count(*) FROM MSDCP WHERE DCPTERM = 7", out sMsg).Rows[0][0].ToString());
             Assert.Null(cDatabase.BO_RunQryWithResult("SELECT * FROM MSNONE", out sMsg));
             Assert.Contains("MSNONE", sMsg);
         }

@@ -28,6 +28,9 @@ namespace ToPC.Tests
             string sMsg = "";
             Assert.True(cDatabase.BO_IniRead(ref sMsg), sMsg);
             CreateDatabase(Path.Combine(sFolder, "MSSDefinitions.sdf"), "MSSDefinitions.sql", "");
+            CreateDatabase(Path.Combine(sFolder, "bo.db"), "MSSBackOffice.sql", "");
+            CreateDatabase(Path.Combine(sFolder, "erp.db"), "MSSStandard.sql", "");
+            CreateDatabase(Path.Combine(sFolder, "std.db"), "MSSStandard.sql", "");
             Assert.True(cDatabase.Def_Connect("definições"));
             cDefinitions.pLoadMSSVersions(cDatabase.Def_Database);
             cDatabase.drCurrentVersion = new DataView(cDefinitions.dtMSSVersions, "VSVersion = 'MS51'", "", DataViewRowState.CurrentRows)[0];
@@ -68,12 +71,6 @@ namespace ToPC.Tests
         public static DataView Fields(string sTable)
         {
             return new DataView(cDefinitions.dtFieldsDefs, "FDVersion = 'MS51' AND FDTableID = '" + sTable + "'", "FDIdx", DataViewRowState.CurrentRows);
-        }
-
-        // CREATE TABLE MS<sTable> com os campos das definições e as colunas a mais que se pedem.
-        public static string CreateTableSql(string sTable, params string[] aExtra)
-        {
-            return "CREATE TABLE MS" + sTable + " (" + string.Join(", ", Fields(sTable).Cast<DataRowView>().Select(dr => dr["FDField"].ToString()).Concat(aExtra.Select(s => sTable + s))) + ")";
         }
     }
 }

@@ -216,8 +216,7 @@ namespace ToPC
                                             {
                                                 if (cDatabase.pGetParValue("CFGSendEmailWithLOGSQL") == "1")
                                                     arrFilesTest = Directory.GetFiles(
-                                                                            sTerFolder + @"\TR"
-                                                                                + cDatabase.iSyncTerminal.ToString("D4")
+                                                                            sTerFolder
                                                                                 + @"\ToPC", "LOGSQL*.*");
                                                 if (cDatabase.pGetParValue("CFGNotInfo") != "3")
                                                     if ((cDatabase.pGetParValue("CFGNotSync") == "1") ||
@@ -305,8 +304,7 @@ namespace ToPC
                                             {
                                                 if (cDatabase.pGetParValue("CFGSendEmailWithLOGSQL") == "1")
                                                     arrFilesTest = Directory.GetFiles(
-                                                                            sTerFolder + @"\TR"
-                                                                                + cDatabase.iSyncTerminal.ToString("D4")
+                                                                            sTerFolder
                                                                                 + @"\ToPC", "LOGSQL*.*");
                                                 if (cDatabase.pGetParValue("CFGNotInfo") != "3")
                                                     if ((cDatabase.pGetParValue("CFGNotSync") == "1") ||
@@ -395,8 +393,7 @@ namespace ToPC
                                             {
                                                 if (cDatabase.pGetParValue("CFGSendEmailWithLOGSQL") == "1")
                                                     arrFilesTest = Directory.GetFiles(
-                                                                            sTerFolder + @"\TR"
-                                                                                + cDatabase.iSyncTerminal.ToString("D4")
+                                                                            sTerFolder
                                                                                 + @"\ToPC", "LOGSQL*.*");
                                                 if (cDatabase.pGetParValue("CFGNotInfo") != "3")
                                                     if ((cDatabase.pGetParValue("CFGNotSync") == "1") ||
@@ -485,8 +482,7 @@ namespace ToPC
                                             {
                                                 if (cDatabase.pGetParValue("CFGSendEmailWithLOGSQL") == "1")
                                                     arrFilesTest = Directory.GetFiles(
-                                                                            sTerFolder + @"\TR"
-                                                                                + cDatabase.iSyncTerminal.ToString("D4")
+                                                                            sTerFolder
                                                                                 + @"\ToPC", "LOGSQL*.*");
                                                 if (cDatabase.pGetParValue("CFGNotInfo") != "3")
                                                     if ((cDatabase.pGetParValue("CFGNotSync") == "1") ||
@@ -607,8 +603,7 @@ namespace ToPC
                                             {
                                                 if (cDatabase.pGetParValue("CFGSendEmailWithLOGSQL") == "1")
                                                     arrFilesTest = Directory.GetFiles(
-                                                                            sTerFolder + @"\TR"
-                                                                                + cDatabase.iSyncTerminal.ToString("D4")
+                                                                            sTerFolder
                                                                                 + @"\ToPC", "LOGSQL*.*");
                                                 if (cDatabase.pGetParValue("CFGNotInfo") != "3")
                                                     if ((cDatabase.pGetParValue("CFGNotSync") == "1") ||
@@ -1012,8 +1007,7 @@ namespace ToPC
                                         {
                                             if (cDatabase.pGetParValue("CFGSendEmailWithLOGSQL") == "1")
                                                 arrFilesTest = Directory.GetFiles(
-                                                                        sTerFolder + @"\TR"
-                                                                            + cDatabase.iSyncTerminal.ToString("D4")
+                                                                        sTerFolder
                                                                             + @"\ToPC", "LOGSQL*.*");
                                             if (cDatabase.pGetParValue("CFGNotInfo") != "3")
                                                 if ((cDatabase.pGetParValue("CFGNotSync") == "1") ||
@@ -1103,8 +1097,7 @@ namespace ToPC
                                             {
                                                 if (cDatabase.pGetParValue("CFGSendEmailWithLOGSQL") == "1")
                                                     arrFilesTest = Directory.GetFiles(
-                                                                            sTerFolder + @"\TR"
-                                                                                + cDatabase.iSyncTerminal.ToString("D4")
+                                                                            sTerFolder
                                                                                 + @"\ToPC", "LOGSQL*.*");
                                                 if (cDatabase.pGetParValue("CFGNotInfo") != "3")
                                                     if ((cDatabase.pGetParValue("CFGNotSync") == "1") ||
@@ -1198,8 +1191,7 @@ namespace ToPC
                                         {
                                             if (cDatabase.pGetParValue("CFGSendEmailWithLOGSQL") == "1")
                                                 arrFilesTest = Directory.GetFiles(
-                                                                        sTerFolder + @"\TR"
-                                                                            + cDatabase.iSyncTerminal.ToString("D4")
+                                                                        sTerFolder
                                                                             + @"\ToPC", "LOGSQL*.*");
                                             if (cDatabase.pGetParValue("CFGNotInfo") != "3")
                                                 if ((cDatabase.pGetParValue("CFGNotSync") == "1") ||
@@ -1288,8 +1280,7 @@ namespace ToPC
                                         {
                                             if (cDatabase.pGetParValue("CFGSendEmailWithLOGSQL") == "1")
                                                 arrFilesTest = Directory.GetFiles(
-                                                                        sTerFolder + @"\TR"
-                                                                            + cDatabase.iSyncTerminal.ToString("D4")
+                                                                        sTerFolder
                                                                             + @"\ToPC", "LOGSQL*.*");
                                             if (cDatabase.pGetParValue("CFGNotInfo") != "3")
                                                 if ((cDatabase.pGetParValue("CFGNotSync") == "1") ||
@@ -1438,8 +1429,7 @@ namespace ToPC
                                             {
                                                 if (cDatabase.pGetParValue("CFGSendEmailWithLOGSQL") == "1")
                                                     arrFilesTest = Directory.GetFiles(
-                                                                            sTerFolder + @"\TR"
-                                                                                + cDatabase.iSyncTerminal.ToString("D4")
+                                                                            sTerFolder
                                                                                 + @"\ToPC", "LOGSQL*.*");
                                                 if (cDatabase.pGetParValue("CFGNotInfo") != "3")
                                                     if ((cDatabase.pGetParValue("CFGNotSync") == "1") ||

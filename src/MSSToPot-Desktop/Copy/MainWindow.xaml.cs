@@ -7,7 +7,7 @@ using MSSEticadata19;
 using MSSPrimavera10;
 using MSSPrimavera9;
 using MSSSage100c;
-using MSSSageBussiness;
+using MSSSageBusiness;
 using MSSSage50c;
 using MSSSageRetail;
 using MSSSageX3;
@@ -19,7 +19,6 @@ using System.Data.Odbc;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using MSSSageRetail.SRService;
 
 namespace ToPC
 {

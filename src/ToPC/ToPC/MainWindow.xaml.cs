@@ -13,14 +13,6 @@ using MSSDatabase;
 using MSSDriver;
 using MSSDefinitions;
 using MSSDUtils;
-using MSSEticadata19Driver;
-using MSSSageDriver;
-using MSSSage100cDriver;
-using MSSPrimavera9Driver;
-using MSSPrimavera10Driver;
-using MSSSageRetailDriver;
-using MSSSage50cDriver;
-using MSSSendysDriver;
 using System.Windows.Threading;
 using MSSXD;
 
@@ -315,7 +307,7 @@ namespace ToPC
 
                         if (sMode == "A")
                         {
-                            cDatabase.BO_RunQryNoResult("Update MSTPD Set TPDULN=max(TPDPNS-1,0) Where TPDTER = -1", out sMsg);
+                            cDatabase.BO_RunQryNoResult("Update MSTPD Set TPDULN = CASE WHEN TPDPNS > 1 THEN TPDPNS - 1 ELSE 0 END Where TPDTER = -1", out sMsg);
                             if(sMsg != "") throw new Exception(sMsg);
                         }                        
                         else if (sMode == "S")
@@ -324,18 +316,18 @@ namespace ToPC
                             if (sMsg != "") throw new Exception(sMsg);
                         }
                         sRet = sNewExr.Replace("[YEAR]", DateTime.Now.Year.ToString());
-                        cDatabase.BO_RunQryNoResult("Update MSTEM Set EXR = " + cStrings.sysQuotedStr(sRet.ToString()), out sMsg);
+                        cDatabase.BO_RunQryNoResult("Update MSTEM Set TEMVAL = " + cStrings.sysQuotedStr(sRet.ToString()) + " Where TEMPAR = 'EXR'", out sMsg);
                         if (sMsg != "") throw new Exception(sMsg);
-                        cDatabase.BO_RunQryNoResult("Update MSTEM Set EXR_START = " + cStrings.sysQuotedStr(sNewExrStart), out sMsg);
+                        cDatabase.BO_RunQryNoResult("Update MSTEM Set TEMVAL = " + cStrings.sysQuotedStr(sNewExrStart) + " Where TEMPAR = 'EXR_START'", out sMsg);
                         if (sMsg != "") throw new Exception(sMsg);
-                        cDatabase.BO_RunQryNoResult("Update MSTEM Set EXR_END = " + cStrings.sysQuotedStr(sNewExrEnd), out sMsg);
+                        cDatabase.BO_RunQryNoResult("Update MSTEM Set TEMVAL = " + cStrings.sysQuotedStr(sNewExrEnd) + " Where TEMPAR = 'EXR_END'", out sMsg);
                         if (sMsg != "") throw new Exception(sMsg);
                         if(sMode == "S" && sNewExrInfinite == "S")
                         {
                             int iEXR = cConversions.sysStringToInt(cStrings.sysLeft(sNewExrStart, 4)) + 1;
-                            cDatabase.BO_RunQryNoResult("Update MSTEM Set NEW_EXR_END = " + cStrings.sysQuotedStr(iEXR.ToString() + cStrings.sysMiddle(sNewExrEnd, 5, 4)), out sMsg);
+                            cDatabase.BO_RunQryNoResult("Update MSTEM Set TEMVAL = " + cStrings.sysQuotedStr(iEXR.ToString() + cStrings.sysMiddle(sNewExrEnd, 4, 4)) + " Where TEMPAR = 'NEW_EXR_END'", out sMsg);
                             if (sMsg != "") throw new Exception(sMsg);
-                            cDatabase.BO_RunQryNoResult("Update MSTEM Set NEW_EXR_START = " + cStrings.sysQuotedStr(iEXR.ToString() + cStrings.sysMiddle(sNewExrStart, 5, 4)), out sMsg);
+                            cDatabase.BO_RunQryNoResult("Update MSTEM Set TEMVAL = " + cStrings.sysQuotedStr(iEXR.ToString() + cStrings.sysMiddle(sNewExrStart, 4, 4)) + " Where TEMPAR = 'NEW_EXR_START'", out sMsg);
                             if (sMsg != "") throw new Exception(sMsg);
                         }
 

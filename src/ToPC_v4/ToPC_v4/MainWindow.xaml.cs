@@ -16,7 +16,7 @@ using MSSDriver;
 using MSSArtsoft;
 using MSSEticadata19;
 using MSSSage100c;
-using MSSSageBussiness;
+using MSSSageBusiness;
 using MSSSage50c;
 using MSSSageRetail;
 using MSSSageX3;

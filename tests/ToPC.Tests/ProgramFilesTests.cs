@@ -22,7 +22,7 @@ namespace ToPC.Tests
                 .SelectMany(f => Regex.Matches(File.ReadAllText(f), @"GetResourceString\(""(\w+)""\)").Select(m => m.Groups[1].Value)).Distinct().ToList();
 
             Assert.True(aKeys.Count > 50);
-            Assert.Empty(aKeys.Where(k => !aResources.ContainsKey(k)));
+            Assert.Equal(new string[0], aKeys.Where(k => !aResources.ContainsKey(k)).ToArray());
             Assert.Equal("Erro a ler o ficheiro de transferência: x", string.Format(aResources["ErrMsg_ReadTRF"], "x"));
             Assert.Equal("Documento 2026 FT A/1", string.Format(aResources["InfMsg_ProcessDocRecInfo"], "2026", "FT", "A", "1"));
         }

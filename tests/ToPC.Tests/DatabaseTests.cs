@@ -115,19 +115,26 @@ namespace ToPC.Tests
             cDatabase.ERP_Disconnect(ref sMsg);
             Assert.Null(cDatabase.ERP_OdbcDatabase);
 
-            // Base standard sem terminal: campos, vendedor e 'N'.
+            // Base standard sem terminal: campos, vendedor e 'N'; uma transacção confirmada e outra anulada.
             cDatabase.pSetParValue("CFGSTDConnection", TestEnvironment.Odbc("std.db"));
             Assert.True(cDatabase.STD_Connect(ref sMsg), sMsg);
-            Assert.True(cDatabase.STD_BeginTransaction(ref sMsg));
-            Assert.True(cDatabase.STD_RunQryNoResult(string.Format(cDefinitions.Construct_INSERT_SQL(dv, "DIA", out iColCount, false, false, false, "", ""), sFields + ", 'V1', 'N'"), ref sMsg), sMsg);
-            cDatabase.STD_RollBackTransaction();
+            sQry = cDefinitions.Construct_INSERT_SQL(dv, "DIA", out iColCount, false, false, false, "", "");
+            foreach (bool bCommit in new[] { true, false })
+            {
+                Assert.True(cDatabase.STD_BeginTransaction(ref sMsg));
+                Assert.True(cDatabase.STD_RunQryNoResult(string.Format(sQry, sFields + ", 'V1', 'N'"), ref sMsg), sMsg);
+                if (bCommit)
+                    Assert.True(cDatabase.STD_CommitTransaction(ref sMsg));
+                else
+                    cDatabase.STD_RollBackTransaction();
+            }
             cDatabase.STD_Disconnect(ref sMsg);
             cSQLiteDatabase dbStd = new cSQLiteDatabase();
             dbStd.OpenDatabase(Path.Combine(TestEnvironment.sFolder, "std.db"), cSQLiteDatabase.eOpenMode.OpenReadWrite);
             DataTable dtStd = null;
             dbStd.ExecuteQuery("SELECT count(*) FROM MSDIA", ref dtStd);
             dbStd.CloseDatabase();
-            Assert.Equal(0L, dtStd.Rows[0][0]);
+            Assert.Equal(1L, dtStd.Rows[0][0]);
 
             // SyncTransferToPc no backoffice: campos, 'N' e terminal destino.
             Assert.True(cDatabase.BO_Connect(ref sMsg), sMsg);

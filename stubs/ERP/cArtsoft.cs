@@ -15,11 +15,6 @@ namespace MSSArtsoft
             return false;
         }
 
-        public static void pDisposeAPI()
-        {
-            pDispose("Artsoft");
-        }
-
         public static bool pDocASCII(DataRow drDoc, DataRow[] aLines, DataTable dtLots, DataTable dtGrids, DataRow[] aPayments, OdbcConnection odbcERP, DataRow drSalesman, ref string sMsg)
         {
             return pRecord("Artsoft", "pDocASCII", drDoc, aLines, dtLots, aPayments, ref sMsg);

@@ -20,6 +20,17 @@ namespace MSSERP
         }
 
         // A API do ERP "arranca" quando a sua pasta existe.
+        public static bool pInitAPI(ref string sMsg)
+        {
+            return pInit("ERP", ref sMsg);
+        }
+
+        public static void pDisposeAPI()
+        {
+            string sMsg = "";
+            pWrite("pDisposeAPI", ref sMsg);
+        }
+
         protected static bool pInit(string sAdapter, ref string sMsg)
         {
             if (!Directory.Exists(cDatabase.pGetParValue("CFGPathAPI")))
@@ -28,12 +39,6 @@ namespace MSSERP
                 return false;
             }
             return pWrite(sAdapter + ".pInitAPI", ref sMsg);
-        }
-
-        protected static void pDispose(string sAdapter)
-        {
-            string sMsg = "";
-            pWrite(sAdapter + ".pDisposeAPI", ref sMsg);
         }
 
         // Regista o método, a tabela e a chave do registo e quantas linhas, lotes e pagamentos o acompanham.

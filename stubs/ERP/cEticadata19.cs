@@ -12,11 +12,6 @@ namespace MSSEticadata19
             return pInit("Eticadata19", ref sMsg);
         }
 
-        public static void pDisposeAPI()
-        {
-            pDispose("Eticadata19");
-        }
-
         public static bool pDocStock(DataRow drDoc, DataRow[] aLines, DataTable dtLots, DataTable dtGrids, DataRow drSalesman, string sVersion, ref string sMsg)
         {
             return pRecord("Eticadata19", "pDocStock", drDoc, aLines, dtLots, null, ref sMsg);

@@ -6,16 +6,6 @@ namespace MSSSageBusiness
 {
     public class cSAGEBusiness : cERPStandIn
     {
-        public static bool pInitAPI(ref string sMsg)
-        {
-            return pInit("SAGEBusiness", ref sMsg);
-        }
-
-        public static void pDisposeAPI()
-        {
-            pDispose("SAGEBusiness");
-        }
-
         public static bool pDocumento(DataRow drDoc, DataRow[] aLines, DataTable dtLots, DataTable dtGrids, DataRow[] aPayments, DataTable dtBankDocTypes, DataRow drSalesman, string sCategory, ref string sMsg)
         {
             return pRecord("SAGEBusiness", "pDocumento", drDoc, aLines, dtLots, aPayments, ref sMsg);

@@ -6,16 +6,6 @@ namespace MSSSage50c
 {
     public class cSage50c : cERPStandIn
     {
-        public static bool pInitAPI(ref string sMsg)
-        {
-            return pInit("Sage50c", ref sMsg);
-        }
-
-        public static void pDisposeAPI()
-        {
-            pDispose("Sage50c");
-        }
-
         public static bool pDocStock(DataRow drDoc, DataRow[] aLines, DataTable dtLots, DataRow drSalesman, string sVersion, ref string sMsg)
         {
             return pRecord("Sage50c", "pDocStock", drDoc, aLines, dtLots, null, ref sMsg);

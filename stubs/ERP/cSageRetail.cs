@@ -6,16 +6,6 @@ namespace MSSSageRetail
 {
     public class cSageRetail : cERPStandIn
     {
-        public static bool pInitAPI(ref string sMsg)
-        {
-            return pInit("SageRetail", ref sMsg);
-        }
-
-        public static void pDisposeAPI()
-        {
-            pDispose("SageRetail");
-        }
-
         public static bool pDocStock(DataRow drDoc, DataRow[] aLines, DataTable dtLots, DataRow drSalesman, ref string sMsg)
         {
             return pRecord("SageRetail", "pDocStock", drDoc, aLines, dtLots, null, ref sMsg);

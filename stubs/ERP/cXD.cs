@@ -7,16 +7,6 @@ namespace MSSXD
 {
     public class cXD : cERPStandIn
     {
-        public static bool pInitAPI(ref string sMsg)
-        {
-            return pInit("XD", ref sMsg);
-        }
-
-        public static void pDisposeAPI()
-        {
-            pDispose("XD");
-        }
-
         public static bool pDocumento(DataRow drDoc, DataRow[] aLines, DataTable dtLots, DataRow[] aPayments, DataRow drSalesman, string sVersion, ref string sMsg)
         {
             return pRecord("XD", "pDocumento", drDoc, aLines, dtLots, aPayments, ref sMsg);

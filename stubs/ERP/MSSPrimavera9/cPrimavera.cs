@@ -7,16 +7,6 @@ namespace MSSPrimavera9
 {
     public class cPrimavera : cERPStandIn
     {
-        public static bool pInitAPI(ref string sMsg)
-        {
-            return pInit("Primavera", ref sMsg);
-        }
-
-        public static void pDisposeAPI()
-        {
-            pDispose("Primavera");
-        }
-
         public static bool pDocStock(DataRow drDoc, DataRow[] aLines, DataTable dtLots, DataTable dtGrids, DataRow drSalesman, cSQLiteDatabase dbDriver, string sVersion, ref string sMsg)
         {
             return pRecord("Primavera", "pDocStock", drDoc, aLines, dtLots, null, ref sMsg);

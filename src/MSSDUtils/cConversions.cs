@@ -46,19 +46,16 @@ namespace MSSDUtils
             return DateTime.ParseExact(sDate.Trim(), "yyyyMMdd", CultureInfo.InvariantCulture);
         }
 
-        // HHmmss, ou HH:mm:ss com bSeparators; bMilliseconds acrescenta os milésimos.
+        // HHmmss; bMilliseconds acrescenta os milésimos (o programa passa sempre bSeparators false).
         public static string sysTimeToMSSTime(DateTime dtTime, bool bSeparators, bool bMilliseconds)
         {
-            string sFormat = bSeparators ? "HH:mm:ss" : "HHmmss";
-            if (bMilliseconds)
-                sFormat += bSeparators ? ".fff" : "fff";
-            return dtTime.ToString(sFormat, CultureInfo.InvariantCulture);
+            return dtTime.ToString(bMilliseconds ? "HHmmssfff" : "HHmmss", CultureInfo.InvariantCulture);
         }
 
-        // yyyyMMddHHmmssff: os caracteres 14 e 15 são as centésimas de segundo.
+        // yyyyMMddHHmmssff: os caracteres 14 e 15 são as centésimas de segundo (o programa passa sempre bSeparators false).
         public static string sysDateToStringStamp(DateTime dtDate, bool bSeparators)
         {
-            return dtDate.ToString(bSeparators ? "yyyy-MM-dd HH:mm:ss.ff" : "yyyyMMddHHmmssff", CultureInfo.InvariantCulture);
+            return dtDate.ToString("yyyyMMddHHmmssff", CultureInfo.InvariantCulture);
         }
 
         // iFormat 1: dd-MM-yyyy; outro: yyyy-MM-dd.

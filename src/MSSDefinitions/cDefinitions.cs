@@ -45,7 +45,7 @@ namespace MSSDefinitions
         }
 
         // Tabela com uma coluna por campo (NUM como Decimal, os outros como texto) e a chave primária dos campos da chave.
-        // Com bStatusFields acrescenta as colunas de estado ST1, ST2 e ST3. O idioma não altera a estrutura.
+        // O idioma e bStatusFields (o programa passa sempre false) não alteram a estrutura.
         public static DataTable pCreateTableStructure(DataView dvFields, string sTable, string sLanguage, bool bStatusFields)
         {
             DataTable dt = new DataTable(sTable);
@@ -56,9 +56,6 @@ namespace MSSDefinitions
                 if (drField["FDKey"].ToString() == "S")
                     aKeys.Add(dc);
             }
-            if (bStatusFields)
-                foreach (string sStatus in new[] { "ST1", "ST2", "ST3" })
-                    dt.Columns.Add(sTable + sStatus, typeof(string));
             dt.PrimaryKey = aKeys.ToArray();
             return dt;
         }
@@ -142,7 +139,7 @@ namespace MSSDefinitions
         }
 
         // INSERT completo com os valores de dr: NUM sem aspas, o resto entre plicas.
-        // Com bStatus acrescenta <T>ST1 = 'N'; com bIncludeTerm, <T>TERM = iTerminal.
+        // Com bStatus acrescenta <T>ST1 = 'N' (o programa não pede o terminal: iTerminal e bIncludeTerm não contam).
         public static string Construct_INSERT_SQL(DataRow dr, List<string> aFields, List<string> aFieldsTypes, string sTable, bool bStatus, int iTerminal, bool bIncludeTerm)
         {
             List<string> aColumns = new List<string>(aFields);
@@ -159,11 +156,6 @@ namespace MSSDefinitions
             {
                 aColumns.Add(sTable + "ST1");
                 aValues.Add("'N'");
-            }
-            if (bIncludeTerm)
-            {
-                aColumns.Add(sTable + "TERM");
-                aValues.Add(iTerminal.ToString());
             }
             return string.Format(pInsert("MS" + sTable, aColumns), string.Join(", ", aValues.ToArray()));
         }

@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
 
 namespace MSSDUtils
 {
     /// <summary>
-    /// Leitura e escrita de ficheiros INI ([SECÇÃO] e CHAVE=VALOR; secções e chaves sem distinção de maiúsculas).
+    /// Leitura e escrita de ficheiros INI ([SECÇÃO] e CHAVE=VALOR; secções e chaves sem distinção de maiúsculas),
+    /// na página de código ANSI do Windows (Encoding.Default no .NET Framework).
     /// </summary>
     public static class cIniFile
     {
@@ -15,7 +17,7 @@ namespace MSSDUtils
             if (!File.Exists(sFile))
                 return "";
             string sCurrent = "";
-            foreach (string sLine in File.ReadAllLines(sFile))
+            foreach (string sLine in File.ReadAllLines(sFile, Encoding.Default))
             {
                 string sText = sLine.Trim();
                 if (sText.StartsWith("[") && sText.EndsWith("]"))
@@ -30,7 +32,7 @@ namespace MSSDUtils
         // Cria o ficheiro ou a secção quando faltam; substitui o valor de uma chave que já exista.
         public static void sysIniWriteValue(string sFile, string sSection, string sKey, string sValue)
         {
-            List<string> aLines = File.Exists(sFile) ? new List<string>(File.ReadAllLines(sFile)) : new List<string>();
+            List<string> aLines = File.Exists(sFile) ? new List<string>(File.ReadAllLines(sFile, Encoding.Default)) : new List<string>();
             string sCurrent = "";
             int iSectionEnd = -1;
             for (int i = 0; i < aLines.Count; i++)
@@ -46,7 +48,7 @@ namespace MSSDUtils
                 if (sText.IndexOf('=') > 0 && string.Equals(sText.Substring(0, sText.IndexOf('=')).Trim(), sKey, StringComparison.OrdinalIgnoreCase))
                 {
                     aLines[i] = sKey + "=" + sValue;
-                    File.WriteAllLines(sFile, aLines);
+                    File.WriteAllLines(sFile, aLines, Encoding.Default);
                     return;
                 }
                 if (sText != "")
@@ -63,7 +65,7 @@ namespace MSSDUtils
                 iSectionEnd = iHeader;
             }
             aLines.Insert(iSectionEnd + 1, sKey + "=" + sValue);
-            File.WriteAllLines(sFile, aLines);
+            File.WriteAllLines(sFile, aLines, Encoding.Default);
         }
     }
 }

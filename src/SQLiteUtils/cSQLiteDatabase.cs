@@ -71,11 +71,11 @@ namespace SQLiteUtils
         {
             try
             {
-                if (dt == null)
-                    dt = new DataTable();
                 using (SqliteCommand sqlCommand = pCreateCommand(sQuery))
                 using (SqliteDataReader sqlReader = sqlCommand.ExecuteReader())
                 {
+                    if (dt == null)
+                        dt = new DataTable();
                     int[] aColumns = new int[sqlReader.FieldCount];
                     for (int i = 0; i < sqlReader.FieldCount; i++)
                     {

@@ -67,6 +67,10 @@ namespace ToPC.Tests
             Assert.False(db.bConnected);
             Assert.NotEqual("", db.GetErrorMsg());
             Assert.False(db.OpenDatabase(sFile, cSQLiteDatabase.eOpenMode.OpenReadWrite, "errada"));
+            DataTable dtTables = null;
+            Assert.False(db.ExecuteQuery("Select tbl_name From sqlite_master Where type = 'table'", ref dtTables));
+            Assert.Null(dtTables);
+            Assert.NotEqual("", db.GetErrorMsg());
 
             Assert.True(db.OpenDatabase(sFile, cSQLiteDatabase.eOpenMode.OpenReadWrite, "chave"));
             DataTable dt = null;

@@ -89,6 +89,7 @@ namespace MSSDatabase
         }
 
         // Os parâmetros da base de dados do driver (tabela DRVPAR); sobrepõem-se aos do backoffice.
+        // CFGTimeWaitToPC e CFGIdioma, lidos como números, têm um valor por omissão quando nenhum dos dois os tem.
         public static void pLoadDriverConfigs(ref string sMsg)
         {
             sMsg = "";
@@ -102,19 +103,25 @@ namespace MSSDatabase
             }
             foreach (DataRow dr in dt.Rows)
                 pSetParValue(dr["PARNAME"].ToString(), dr["PARVAL"].ToString());
+            if (pGetParValue("CFGTimeWaitToPC") == "")
+                pSetParValue("CFGTimeWaitToPC", "0");
+            if (pGetParValue("CFGIdioma") == "")
+                pSetParValue("CFGIdioma", "1");
         }
 
         #endregion
 
         #region Backoffice
 
-        // Lê MSSBO.INI ao lado do programa; falta do ficheiro ou de uma chave devolve false com a razão.
+        // Lê MSSBO.INI ao lado do programa; falta do ficheiro ou de uma chave devolve false com a razão,
+        // que fica também em ToPC_Exceptions.log.
         public static bool BO_IniRead(ref string sMsg)
         {
             string sIniFile = Path.Combine(sProgramFolder, "MSSBO.INI");
             if (!File.Exists(sIniFile))
             {
                 sMsg = "Ficheiro não encontrado: " + sIniFile;
+                pWriteException(sMsg);
                 return false;
             }
             Func<string, string> fRead = sKey => cIniFile.sysIniReadValue(sIniFile, "MSSBO", sKey);
@@ -130,6 +137,7 @@ namespace MSSDatabase
                 if (fRead(sKey) == "")
                 {
                     sMsg = "Falta a chave [MSSBO] " + sKey + " em " + sIniFile;
+                    pWriteException(sMsg);
                     return false;
                 }
             }
@@ -286,7 +294,6 @@ namespace MSSDatabase
             }
             if (bNew && !Drv_Database.ExecuteNonQuery(
                 "CREATE TABLE DRVPAR (PARNAME TEXT PRIMARY KEY, PARVAL TEXT);" +
-                "INSERT INTO DRVPAR VALUES ('CFGTimeWaitToPC', '0'), ('CFGIdioma', '1'), ('CFGStopOnError', '0'), ('CFGManterToPC', '0'), ('CFGToPCUseDBStandard', '0');" +
                 "CREATE TABLE DRVLOG (LOGID INTEGER PRIMARY KEY AUTOINCREMENT, LOGTER INTEGER, LOGSTP TEXT, LOGORD INTEGER, LOGDTA TEXT, LOGHOR TEXT, LOGMSG TEXT, LOGOBS TEXT, LOGEXT TEXT, LOGSTS TEXT, LOGEXR TEXT, LOGTPD TEXT, LOGSER TEXT, LOGNDC INTEGER, LOGLIN INTEGER);" +
                 "CREATE TABLE DRVRUN (RUNSTP TEXT PRIMARY KEY, RUNTER INTEGER, RUNUSR TEXT, RUNVND TEXT, RUNSTS TEXT, RUNERR TEXT, RUNTRF TEXT);" +
                 "CREATE TABLE DRVVND (VNDSTP TEXT, VNDTER INTEGER, VNDUSR TEXT, VNDVND TEXT, VNDDTA TEXT, VNDHOR TEXT, VNDSTS TEXT)"))

@@ -21,7 +21,8 @@ namespace MSSDriver
 
         #region Log
 
-        // O tipo de log de cada estado: só se escreve quando está na máscara iLogType.
+        // O tipo de log de cada estado: só se escreve quando está na máscara iLogType. Done/SUCCESS (Critical)
+        // escreve-se com todas as máscaras que o programa usa; Info/eInfo são as linhas detalhadas.
         private static LogTypes pLogTypeOf(LogStatus eStatus)
         {
             switch (eStatus)
@@ -29,7 +30,7 @@ namespace MSSDriver
                 case LogStatus.Error: return LogTypes.Error;
                 case LogStatus.eNew: return LogTypes.Warning;
                 case LogStatus.Info: return LogTypes.Information;
-                default: return LogTypes.Diagnostic;
+                default: return LogTypes.Critical;
             }
         }
 
@@ -176,7 +177,7 @@ namespace MSSDriver
         #endregion
 
         // Substitui as palavras-chave [COLUNA] pelos valores da linha do vendedor (p.ex. [VNDCOD], [VNDNOM], [USRUSR]) e
-        // [TERMINAL], [STORE], [COMPANY], [TABLE], [USER], [DATE] (yyyyMMdd) e [TIME] (HHmmss).
+        // [TERMINAL], [STORE], [COMPANY] e [TABLE].
         // bQuoted põe cada valor entre plicas; bEscapeQuotes duplica as plicas dos valores.
         public static string pCheckKeywords(DataRow drSalesman, string sText, string sTable, int iStore, int iCompany, int iTerminal, bool bQuoted, bool bEscapeQuotes)
         {
@@ -188,8 +189,7 @@ namespace MSSDriver
                 return bQuoted ? "'" + s + "'" : s;
             };
             string sResult = sText.Replace("[TERMINAL]", fValue(iTerminal.ToString())).Replace("[STORE]", fValue(iStore.ToString()))
-                .Replace("[COMPANY]", fValue(iCompany.ToString())).Replace("[TABLE]", fValue(sTable)).Replace("[USER]", fValue(cDatabase.sUser ?? ""))
-                .Replace("[DATE]", fValue(pNow("yyyyMMdd"))).Replace("[TIME]", fValue(pNow("HHmmss")));
+                .Replace("[COMPANY]", fValue(iCompany.ToString())).Replace("[TABLE]", fValue(sTable));
             if (drSalesman != null)
                 foreach (DataColumn dc in drSalesman.Table.Columns)
                     sResult = sResult.Replace("[" + dc.ColumnName + "]", fValue(drSalesman[dc].ToString().Trim()));

@@ -178,22 +178,6 @@ namespace ToPC.Tests
         }
 
         [Fact]
-        public void DriverParameters_LoadedOverTheDefaults()
-        {
-            string sMsg = "";
-            cDatabase.pLoadDriverConfigs(ref sMsg);
-            Assert.Equal("", sMsg);
-            Assert.Equal("0", cDatabase.pGetParValue("CFGTimeWaitToPC"));
-            Assert.Equal("", cDatabase.pGetParValue("CFGNoSuchParameter"));
-
-            cDatabase.Drv_Database.ExecuteNonQuery("INSERT OR REPLACE INTO DRVPAR VALUES ('CFGIdioma', '2')");
-            cDatabase.pSetParValue("CFGIdioma", "4");
-            cDatabase.pLoadDriverConfigs(ref sMsg);
-            Assert.Equal("2", cDatabase.pGetParValue("cfgidioma"));
-            Assert.Equal("Visits", cDefinitions.pGetTableDesc("VIS", int.Parse(cDatabase.pGetParValue("CFGIdioma"))));
-        }
-
-        [Fact]
         public void BOIniRead_FailsOnAMissingKey()
         {
             string sMsg = "";
@@ -202,6 +186,7 @@ namespace ToPC.Tests
                 TestEnvironment.WriteIni("SyncroPath");
                 Assert.False(cDatabase.BO_IniRead(ref sMsg));
                 Assert.Contains("SyncroPath", sMsg);
+                Assert.Contains(sMsg, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ToPC_Exceptions.log")));
             }
             finally
             {

@@ -17,10 +17,10 @@ namespace ToPC.Tests
             foreach (string sSql in new[]
             {
                 "DELETE FROM BOMSCFG", "DELETE FROM MSUSR", "DELETE FROM MSVND", "DELETE FROM MSDOC",
-                "INSERT INTO BOMSCFG VALUES ('ToPC', 'CFGERPCode', '3'), ('ToPC', 'CFGNotActive', '1'), ('Company', 'Name', 'Empresa')",
+                "INSERT INTO BOMSCFG VALUES ('ToPC', 'CFGERPCode', '3'), ('ToPC', 'CFGNotActive', '1'), ('ToPC', 'CFGStopOnError', '1'), ('Company', 'Name', 'Empresa')",
                 "INSERT INTO MSVND VALUES ('V1', 'Rui Sousa', 'rui@example.com', 'A1')",
                 "INSERT INTO MSUSR VALUES ('rui', 'Rui', 'V1', '', 0), ('ana', 'Ana', 'V1', '', 9), ('semvnd', 'Sem', '', '', 0)",
-                "INSERT INTO MSDOC VALUES ('FT', 'Fatura', '5'), ('RE', 'Recibo', '4')"
+                "INSERT INTO MSDOC VALUES ('FT', 'Fatura', '3'), ('RE', 'Recibo', '4')"
             })
                 Assert.True(cDatabase.BO_RunQryNoResult(sSql, out sMsg), sMsg);
         }
@@ -34,14 +34,16 @@ namespace ToPC.Tests
 
             cDriver.pAddLog(4, sStamp, "Início", "", "", cDatabase.LogStatus.Done, 0, eMask, ref sMsg);
             Assert.Equal("", sMsg);
+            cDriver.pAddLog(4, sStamp, "RETRY_TOPC", "OK", "", cDatabase.LogStatus.Done, 0, eMask ^ cDatabase.LogTypes.Diagnostic | cDatabase.LogTypes.Information, ref sMsg);
+            cDriver.pAddLog(4, sStamp, "MyMSS", "", "", cDatabase.LogStatus.SUCCESS, 0, eMask ^ cDatabase.LogTypes.Diagnostic, ref sMsg);
             cDriver.pAddLog(4, sStamp, "Informação", "", "", cDatabase.LogStatus.eInfo, 0, eMask, ref sMsg, "", "", "", 0, 0);
             cDriver.pAddLog(4, sStamp, "Documento", "", "", cDatabase.LogStatus.eNew, iOrder, eMask, ref sMsg, "2026", "FT", "A", 7);
             cDriver.pSetLogStatus(sStamp, cDatabase.LogStatus.Error, "Falhou a linha", "\u0002A|DCC\u0003", ref sMsg);
             Assert.Equal("", sMsg);
-            Assert.Equal(iOrder + 3, cDatabase.iLogOrder);
+            Assert.Equal(iOrder + 5, cDatabase.iLogOrder);
 
             Assert.True(cDatabase.Drv_GetLogs(sStamp, "log"));
-            Assert.Equal(new[] { "0 Início", "2 Documento", "1 Falhou a linha" }, cDatabase.tLogs.Rows.Cast<DataRow>().Select(dr => dr["LOGSTS"] + " " + dr["LOGMSG"]));
+            Assert.Equal(new[] { "0 Início", "0 RETRY_TOPC", "0 MyMSS", "2 Documento", "1 Falhou a linha" }, cDatabase.tLogs.Rows.Cast<DataRow>().Select(dr => dr["LOGSTS"] + " " + dr["LOGMSG"]));
 
             cDriver.pSetSalesmanLogStatus(sStamp, cDatabase.LogStatus.Done, ref sMsg);
             DataTable dt = null;
@@ -75,9 +77,28 @@ namespace ToPC.Tests
             Assert.NotEqual("", sMsg);
 
             cDriver.pLoadDocuments(ref sMsg);
-            Assert.Equal("5", cDriver.pGetDocumentByMSSCode("FT", out sMsg)["DOCCateg"]);
+            Assert.Equal("3", cDriver.pGetDocumentByMSSCode("FT", out sMsg)["DOCCateg"]);
             Assert.Null(cDriver.pGetDocumentByMSSCode("XX", out sMsg));
             Assert.Contains("XX", sMsg);
+        }
+
+        [Fact]
+        public void DriverParameters_LoadedOverTheBackOfficeAndTheDefaults()
+        {
+            string sMsg = "";
+            cDriver.pLoadBOConfigs(ref sMsg);
+            cDatabase.pLoadDriverConfigs(ref sMsg);
+            Assert.Equal("", sMsg);
+            Assert.Equal("1", cDatabase.pGetParValue("CFGStopOnError"));
+            Assert.Equal("0", cDatabase.pGetParValue("CFGTimeWaitToPC"));
+            Assert.Equal("", cDatabase.pGetParValue("CFGNoSuchParameter"));
+
+            cDatabase.Drv_Database.ExecuteNonQuery("INSERT OR REPLACE INTO DRVPAR VALUES ('CFGIdioma', '2'), ('CFGStopOnError', '0')");
+            cDriver.pLoadBOConfigs(ref sMsg);
+            cDatabase.pLoadDriverConfigs(ref sMsg);
+            Assert.Equal("0", cDatabase.pGetParValue("CFGStopOnError"));
+            Assert.Equal("Visits", MSSDefinitions.cDefinitions.pGetTableDesc("VIS", int.Parse(cDatabase.pGetParValue("cfgidioma"))));
+            cDatabase.Drv_Database.ExecuteNonQuery("DELETE FROM DRVPAR");
         }
 
         [Fact]

@@ -240,10 +240,10 @@ namespace ToPC
                 case "13"://SENDYS
                     switch (CurrentDoc["DOCCateg"].ToString())
                     {
-                        case "1":
+                        case "2":
                             return cSendys.pDocEncomendas(drRecordToWork, dtLinhas, dtLotes, dtGrelhas,
                                 cDatabase.drCurrentSalesman, ref sMsg);
-                        case "2":
+                        case "4":
                             return cSendys.pRecibo(drRecordToWork, dtLinhas, dtPagamentos,
                                 cDatabase.drCurrentSalesman, ref sMsg);
                         case "3":

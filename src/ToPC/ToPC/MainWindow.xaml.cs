@@ -199,9 +199,12 @@ namespace ToPC
             sQry = "SELECT DiasAtr, RegIVANC, MoedaNac FROM ParamApl";
             DataTable dtScript = new DataTable();
             dtScript = cDatabase.ERP_RunQryWithResult(sQry, out sMsg);
-            cDatabase.pSetParValue("CFGNDiasGlobal", dtScript.Rows[0]["DiasAtr"].ToString());
-            cDatabase.pSetParValue("CFGIVALocal", dtScript.Rows[0]["RegIVANC"].ToString());
-            cDatabase.pSetParValue("CFGMoedaDefault", dtScript.Rows[0]["MoedaNac"].ToString());
+            if (dtScript != null && dtScript.Rows.Count > 0)
+            {
+                cDatabase.pSetParValue("CFGNDiasGlobal", dtScript.Rows[0]["DiasAtr"].ToString());
+                cDatabase.pSetParValue("CFGIVALocal", dtScript.Rows[0]["RegIVANC"].ToString());
+                cDatabase.pSetParValue("CFGMoedaDefault", dtScript.Rows[0]["MoedaNac"].ToString());
+            }
         }
 
         private bool pGetGcoDocumentOK(string sSQL, out string sMsg)
@@ -325,7 +328,7 @@ namespace ToPC
                         if(sMode == "S" && sNewExrInfinite == "S")
                         {
                             int iEXR = cConversions.sysStringToInt(cStrings.sysLeft(sNewExrStart, 4)) + 1;
-                            cDatabase.BO_RunQryNoResult("Update MSTEM Set TEMVAL = " + cStrings.sysQuotedStr(iEXR.ToString() + cStrings.sysMiddle(sNewExrEnd, 4, 4)) + " Where TEMPAR = 'NEW_EXR_END'", out sMsg);
+                            cDatabase.BO_RunQryNoResult("Update MSTEM Set TEMVAL = " + cStrings.sysQuotedStr((cConversions.sysStringToInt(cStrings.sysLeft(sNewExrEnd, 4)) + 1).ToString() + cStrings.sysMiddle(sNewExrEnd, 4, 4)) + " Where TEMPAR = 'NEW_EXR_END'", out sMsg);
                             if (sMsg != "") throw new Exception(sMsg);
                             cDatabase.BO_RunQryNoResult("Update MSTEM Set TEMVAL = " + cStrings.sysQuotedStr(iEXR.ToString() + cStrings.sysMiddle(sNewExrStart, 4, 4)) + " Where TEMPAR = 'NEW_EXR_START'", out sMsg);
                             if (sMsg != "") throw new Exception(sMsg);

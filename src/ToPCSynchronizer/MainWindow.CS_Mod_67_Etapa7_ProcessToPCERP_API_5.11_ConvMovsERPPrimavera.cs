@@ -719,6 +719,7 @@ namespace ToPC
                         }
 
                         dtARTs = null;
+                        dtCLs = null;
                         dtCPs = null;
                         dtDCTs = null;
 

@@ -356,8 +356,6 @@ namespace ToPC
                     break;
             }
 
-            json = string.Format(json, "1", sCompany, dRowDCC["DCCEXR"].ToString() + cStrings.sMSSSEPACL.ToString() + dRowDCC["DCCEDI"].ToString(), dRowDCC["DCCTPD"].ToString(), dRowDCC["DCCSER"].ToString(), dRowDCC["DCCNDC"].ToString(), dRowDCC["DCCACL"].ToString());
-
             return json;
         }
     }

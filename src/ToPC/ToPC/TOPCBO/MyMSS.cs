@@ -343,6 +343,8 @@ namespace ToPC
                                     {
                                         fieldName = dataView[fieldIndex].Row[nameColumnIndex].ToString();
                                         column = tablePtr.Columns[fieldIndex];
+                                        if (fieldName == "DCCNDC" || fieldName == "DCLNDC")
+                                            sourceDocNumber = cConversions.sysStringToInt(row[column].ToString().Trim());
                                         if (values != "")
                                         {
                                             values = values + ", ";

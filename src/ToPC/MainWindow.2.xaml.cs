@@ -294,6 +294,8 @@ namespace ToPC
                             }
 
                             dtMVD = BO_RunQryWithResult("SELECT MVDCOD,MVDLIN,MVDLBP,MVDTPP,MVDMXR,MVDOPC,MVDACL,'0','S','',0  FROM MSMVD", out sMessage);
+                            if (sMessage != "")
+                                throw (new Exception(sMessage));
 
                             if ((dtMVD != null) && (dtMVD.Rows.Count > 0))
                             {

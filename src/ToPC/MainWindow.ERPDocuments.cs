@@ -41,11 +41,8 @@ namespace ToPC
         {
             sMsg = "";
             string sCmdText = "";
-            bool bError = false;
-            string vSql;
             string vSep;
             int i;
-            bool bTransaction = false;
             switch (cDatabase.pGetParValue("CFGERPCode"))
             {
                 case "1":  //ARTSOFT
@@ -271,7 +268,6 @@ namespace ToPC
             string sCmdText = "";
             DataTable dtMotivos = null;
             DataTable dtLoop = null;
-            string vSql = "";
             string vSep;
             int i;
             switch (cDatabase.pGetParValue("CFGERPCode"))
@@ -367,7 +363,6 @@ namespace ToPC
         {
             sMsg = "";
             string sCmdText = "";
-            string vSql = "";
             string vSep;
             int i;
             switch (cDatabase.pGetParValue("CFGERPCode"))

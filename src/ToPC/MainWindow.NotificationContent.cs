@@ -36,8 +36,6 @@ namespace ToPC
     {
         private static string CreateAttachmentDocument(string sEXR, string sTPD, string sSER, int iNDC, int iTerminal, string sLayout, out string sMsg)
         {
-            string sResult = "";
-            bool bLock = false;
             FileStream fsLock = null;
 
             string lLayout      = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\BOLayouts\\" + sLayout;
@@ -101,8 +99,6 @@ namespace ToPC
                         }
                     }
                 }
-
-                bLock = true;
 
                 File.Delete(dbToPath);
                 File.Delete(dbToPath + "-journal");

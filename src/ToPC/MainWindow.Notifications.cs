@@ -362,13 +362,11 @@ namespace ToPC
             string sMsgAttachFile = "";
             string sMsg = "";
             string sImsg = "";
-            string sIcon = "";
             string sData = "";
             string sPushMsg = "";
             string sCompanyName = "";
             DataRow drDocCab = null;
             int iAttachLayout = 0;
-            string sSMTPAttachment = "";
             int iGenAttachOnServer = 0;
 
 

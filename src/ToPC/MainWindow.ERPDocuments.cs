@@ -482,7 +482,7 @@ namespace ToPC
                     if (cDatabase.pGetParValue("CFGVersion_Number") == "1")
                         return true;
                     else
-                        bValor = cDatabase.pGetParValue("CFGNaoIntegraServicos") == "1" ? true : false;
+                        bValor = cDatabase.pGetParValue("CFGNaoIntegraServicos") == "1";
 
                     if (!bValor)
                     {

@@ -228,7 +228,7 @@ namespace ToPC
                                             }
                                             if (docStatusIntegra != "")
                                             {
-                                                vendorsPower = cDatabase.BO_RunQryWithResult("SELECT TEMVAL FROM MSTEM WHERE TEMPAR = 'DOCSTS_" + docStatusIntegra.ToString() + "'", out sErrMsg);
+                                                vendorsPower = cDatabase.BO_RunQryWithResult("SELECT TEMVAL FROM MSTEM WHERE TEMPAR = 'DOCSTS_" + docStatusIntegra + "'", out sErrMsg);
                                                 if (sErrMsg != "")
                                                 {
                                                     throw new Exception(sErrMsg);
@@ -441,8 +441,8 @@ namespace ToPC
                                         else if (TEMDEST == "E" && fieldName == "DCCLUS")
                                         {
                                             values = values + cStrings.sysQuotedStr(cStrings.sysLeft(row[column].ToString().Trim(), cConversions.sysStringToInt(dataView[fieldIndex].Row["FDLen"].ToString())).Replace("'", "''"));
-                                            boReportingValues = boReportingValues + cStrings.sysQuotedStr(sUserDestino.ToString());
-                                            reportingValues = reportingValues + cStrings.sysQuotedStr(sUserDestino.ToString());
+                                            boReportingValues = boReportingValues + cStrings.sysQuotedStr(sUserDestino);
+                                            reportingValues = reportingValues + cStrings.sysQuotedStr(sUserDestino);
                                         }
                                         else if (TEMDEST == "E" && fieldName == "DCCFCH")
                                         {
@@ -491,8 +491,8 @@ namespace ToPC
                                         else if (TEMDEST == "E" && fieldName == "DCCTIP")
                                         {
                                             values = values + cStrings.sysQuotedStr(cStrings.sysLeft(row[column].ToString().Trim(), cConversions.sysStringToInt(dataView[fieldIndex].Row["FDLen"].ToString())).Replace("'", "''"));
-                                            boReportingValues = boReportingValues + cStrings.sysQuotedStr(destDocType.ToString());
-                                            reportingValues = reportingValues + cStrings.sysQuotedStr(destDocType.ToString());
+                                            boReportingValues = boReportingValues + cStrings.sysQuotedStr(destDocType);
+                                            reportingValues = reportingValues + cStrings.sysQuotedStr(destDocType);
                                         }
                                         else if (((TEMDEST == "E") && (fieldName == "DCCMIN")) & bSmtpSalesman)
                                         {

@@ -116,10 +116,8 @@ namespace ToPC
 
             
 
-            DataTable dt = new DataTable();
-
             string sQry = "select PrefConta from TabContasTer where Codigo=320 and Familia=1 and Subfamilia=1";
-            dt = cDatabase.ERP_RunQryWithResult(sQry, out sMsg);
+            DataTable dt = cDatabase.ERP_RunQryWithResult(sQry, out sMsg);
             if (dt == null)
             {
                 sMsg = "Erro a carregar TabContasTer";
@@ -197,8 +195,7 @@ namespace ToPC
             string sMsg = "";
             dtTipoDocBanNxt = cDatabase.ERP_RunQryWithResult(sQry, out sMsg);
             sQry = "SELECT DiasAtr, RegIVANC, MoedaNac FROM ParamApl";
-            DataTable dtScript = new DataTable();
-            dtScript = cDatabase.ERP_RunQryWithResult(sQry, out sMsg);
+            DataTable dtScript = cDatabase.ERP_RunQryWithResult(sQry, out sMsg);
             if (dtScript != null && dtScript.Rows.Count > 0)
             {
                 cDatabase.pSetParValue("CFGNDiasGlobal", dtScript.Rows[0]["DiasAtr"].ToString());
@@ -235,8 +232,7 @@ namespace ToPC
         // get ressource string
         public static string GetResourceString(string sResourceName)
         {
-            string strResult = (string)System.Windows.Application.Current.FindResource(sResourceName);
-            return strResult;
+            return (string)System.Windows.Application.Current.FindResource(sResourceName);
         }
 
         private static Assembly CurrentDomain_AssemblyResolvePRI(object sender, ResolveEventArgs args)
@@ -319,7 +315,7 @@ namespace ToPC
                             if (sMsg != "") throw new Exception(sMsg);
                         }
                         sRet = sNewExr.Replace("[YEAR]", DateTime.Now.Year.ToString());
-                        cDatabase.BO_RunQryNoResult("Update MSTEM Set TEMVAL = " + cStrings.sysQuotedStr(sRet.ToString()) + " Where TEMPAR = 'EXR'", out sMsg);
+                        cDatabase.BO_RunQryNoResult("Update MSTEM Set TEMVAL = " + cStrings.sysQuotedStr(sRet) + " Where TEMPAR = 'EXR'", out sMsg);
                         if (sMsg != "") throw new Exception(sMsg);
                         cDatabase.BO_RunQryNoResult("Update MSTEM Set TEMVAL = " + cStrings.sysQuotedStr(sNewExrStart) + " Where TEMPAR = 'EXR_START'", out sMsg);
                         if (sMsg != "") throw new Exception(sMsg);

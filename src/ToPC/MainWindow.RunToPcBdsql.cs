@@ -272,7 +272,6 @@ namespace ToPC
                     {
                         if ((dt.TableName == "RTV") && (pGetParValue("CFGMVDFromBO") == "1") && !bMVDDel)
                         {
-                            DataTable dtMVD = new DataTable();
                             if ((!bLoadAfterERP) && ((pGetParValue("CFGERPCode") == "3") || (pGetParValue("CFGERPCode") == "8")))
                             {
                                 bOK = ERP_RunQryNoResult("DELETE FROM MSMVD", ref sMessage);
@@ -293,7 +292,7 @@ namespace ToPC
                                 }
                             }
 
-                            dtMVD = BO_RunQryWithResult("SELECT MVDCOD,MVDLIN,MVDLBP,MVDTPP,MVDMXR,MVDOPC,MVDACL,'0','S','',0  FROM MSMVD", out sMessage);
+                            DataTable dtMVD = BO_RunQryWithResult("SELECT MVDCOD,MVDLIN,MVDLBP,MVDTPP,MVDMXR,MVDOPC,MVDACL,'0','S','',0  FROM MSMVD", out sMessage);
                             if (sMessage != "")
                                 throw (new Exception(sMessage));
 

@@ -55,12 +55,12 @@ namespace ToPC
                     sLogStamp = cStrings.sysLeft(sLogStamp, 14) + iMS100.ToString() + iMS10.ToString();
                 }
 
-                cDatabase.iSyncTerminal = int.Parse(sArrArgs[2].ToString());
+                cDatabase.iSyncTerminal = int.Parse(sArrArgs[2]);
 
                 sMSSProductVersion = "MS51"; //Versão
                 if (sArrArgs.Length > 5)
                 {
-                    cDatabase.sUser = sArrArgs[5].ToString();
+                    cDatabase.sUser = sArrArgs[5];
                 }
                 if (cStrings.sysLeft(sMSSProductVersion, 2) == "ML") //Versão Lite
                     sMSSProductVersion = sMSSProductVersion.Replace("ML", "MS");
@@ -68,7 +68,7 @@ namespace ToPC
                 // Descobrir se estamos a sincronizar com o MyMSS
                 foreach (string sParam in sArrArgs)
                 {
-                    bMYMSS = (sParam == "MYMSS" ? true : false);
+                    bMYMSS = sParam == "MYMSS";
                     if (bMYMSS)
                     {
                         cDatabase.iLogType = cDatabase.LogTypes.Critical | cDatabase.LogTypes.Error | cDatabase.LogTypes.Warning;
@@ -78,8 +78,8 @@ namespace ToPC
 
                 foreach (string sParam in sArrArgs)
                 {
-                    bIsRetryingToPC = (sParam == "RETRY_TOPC" ? true : false);
-                    bTestEmail = (sParam == "TEST_EMAIL" ? true : false);
+                    bIsRetryingToPC = sParam == "RETRY_TOPC";
+                    bTestEmail = sParam == "TEST_EMAIL";
                     if (bIsRetryingToPC)
                     {
                         cDatabase.iLogType = cDatabase.LogTypes.Critical | cDatabase.LogTypes.Error | cDatabase.LogTypes.Warning | cDatabase.LogTypes.Information;

@@ -334,7 +334,7 @@ namespace ToPC
 
         bool pToPCERP_IntegraCli(DataRow dtItem, out string sMsg)
         {
-            string sKeys = "";
+            string sStatement = "";
             string sQuery;
             int i;
 
@@ -416,21 +416,21 @@ namespace ToPC
 
 
                     i = 1;
-                    sKeys = cStrings.sysExtractString(sQuery, i, cStrings.sMSSSEP);
+                    sStatement = cStrings.sysExtractString(sQuery, i, cStrings.sMSSSEP);
 
                     if (!cDatabase.ERP_BeginTransaction(out sMsg))
                         return false;
 
-                    while (sKeys != "")
+                    while (sStatement != "")
                     {
-                        if (!cDatabase.ERP_RunQryNoResult(sKeys, ref sMsg))
+                        if (!cDatabase.ERP_RunQryNoResult(sStatement, ref sMsg))
                         {
                             cDatabase.ERP_RollBackTransaction();
                             return false;
                         }
 
                         i++;
-                        sKeys = cStrings.sysExtractString(sQuery, i, cStrings.sMSSSEP);
+                        sStatement = cStrings.sysExtractString(sQuery, i, cStrings.sMSSSEP);
                     }
 
                     if (!cDatabase.ERP_CommitTransaction(out sMsg))
@@ -552,7 +552,7 @@ namespace ToPC
 
         bool pToPCERP_IntegraDia(DataRow dtItem, out string sMsg)
         {
-            string sKeys = "";
+            string sStatement = "";
             string sQuery;
             int i;
 
@@ -568,21 +568,21 @@ namespace ToPC
 
 
                     i = 1;
-                    sKeys = cStrings.sysExtractString(sQuery, i, cStrings.sMSSSEP);
+                    sStatement = cStrings.sysExtractString(sQuery, i, cStrings.sMSSSEP);
 
                     if (!cDatabase.ERP_BeginTransaction(out sMsg))
                         return false;
 
-                    while (sKeys != "")
+                    while (sStatement != "")
                     {
-                        if (!cDatabase.ERP_RunQryNoResult(sKeys, ref sMsg))
+                        if (!cDatabase.ERP_RunQryNoResult(sStatement, ref sMsg))
                         {
                             cDatabase.ERP_RollBackTransaction();
                             return false;
                         }
 
                         i++;
-                        sKeys = cStrings.sysExtractString(sQuery, i, cStrings.sMSSSEP);
+                        sStatement = cStrings.sysExtractString(sQuery, i, cStrings.sMSSSEP);
                     }
 
                     if (!cDatabase.ERP_CommitTransaction(out sMsg))

@@ -30,18 +30,18 @@ namespace ToPC
         /// <summary>
         /// Integra documento ao ERP
         /// </summary>
-        /// <param name="CurrentDoc">Documento a Integrar</param>
+        /// <param name="drDocType">Documento a Integrar</param>
         /// <param name="dtLinhas">Linhas do documento</param>
         /// <param name="dtLotes">Lotes do documento</param>
         /// <param name="dtGrelhas">Grelhas do documento</param>
         /// <param name="dtPagamentos">Pagamentos do documento</param>
         /// <param name="sMsg">Mensagem de erro</param>
         /// <returns>Retorna true ou false</returns>
-        private bool pToPCERP_IntegraDoc(DataRow CurrentDoc, DataRow drRecordToWork, DataRow[] dtLinhas, DataTable dtLotes, DataTable dtGrelhas, DataRow[] dtPagamentos, DataTable dtPagsIVA  , out string sMsg)
+        private bool pToPCERP_IntegraDoc(DataRow drDocType, DataRow drRecordToWork, DataRow[] dtLinhas, DataTable dtLotes, DataTable dtGrelhas, DataRow[] dtPagamentos, DataTable dtPagsIVA  , out string sMsg)
         {
             sMsg = "";
             string sCmdText = "";
-            string vSep;
+            string sStatement;
             int i;
             switch (cDatabase.pGetParValue("CFGERPCode"))
             {
@@ -49,7 +49,7 @@ namespace ToPC
                     string sPath = cDatabase.pGetParValue("CFGPathAPI");
 
                     int iErrorCode = 0;
-                    switch (CurrentDoc["DOCCateg"].ToString())
+                    switch (drDocType["DOCCateg"].ToString())
                     {
                         case "2":
                             if (cDatabase.pGetParValue("CFGArtImportDocAscii") == "1")
@@ -75,7 +75,7 @@ namespace ToPC
                     {
                         case "3":  //ERTIC@DATA V19.x
                             //Integração do documento
-                            switch (CurrentDoc["DOCCateg"].ToString())
+                            switch (drDocType["DOCCateg"].ToString())
                             {
                                 case "1":
                                     return cEticadata19.pDocStock(drRecordToWork, dtLinhas, dtLotes, dtGrelhas, cDatabase.drCurrentSalesman, sMSSProductVersion, ref sMsg);
@@ -99,17 +99,17 @@ namespace ToPC
                     switch (cDatabase.pGetParValue("CFGVersion_Number"))
                     {
                         case "2": //SAGE BUSINESS 1.x
-                            if (CurrentDoc["DOCCateg"].ToString() != "4")
+                            if (drDocType["DOCCateg"].ToString() != "4")
                                 return cSAGEBusiness.pDocumento(drRecordToWork, dtLinhas, dtLotes, dtGrelhas, dtPagamentos,
-                                    dtTipoDocBanNxt, cDatabase.drCurrentSalesman, CurrentDoc["DOCCateg"].ToString(), ref sMsg);
+                                    dtTipoDocBanNxt, cDatabase.drCurrentSalesman, drDocType["DOCCateg"].ToString(), ref sMsg);
 
                             else
                                 return cSAGEBusiness.pRecibo(drRecordToWork, dtLinhas, dtPagamentos, dtPagsIVA, dtTipoDocBanNxt,
                                     cDatabase.drCurrentSalesman, cDatabase.pGetParValue("CFGMoedaDefault"), ref sMsg);
                         case "3": //SAGE 100C
-                            if (CurrentDoc["DOCCateg"].ToString() != "4")
+                            if (drDocType["DOCCateg"].ToString() != "4")
                                 return cSage100c.pDocumento(drRecordToWork, dtLinhas, dtLotes, dtGrelhas, dtPagamentos,
-                                    dtTipoDocBanNxt, cDatabase.drCurrentSalesman, CurrentDoc["DOCCateg"].ToString(), ref sMsg);
+                                    dtTipoDocBanNxt, cDatabase.drCurrentSalesman, drDocType["DOCCateg"].ToString(), ref sMsg);
 
                             else
                                 return cSage100c.pRecibo(drRecordToWork, dtLinhas, dtPagamentos, dtPagsIVA, dtTipoDocBanNxt,
@@ -123,7 +123,7 @@ namespace ToPC
                 case "9": //PRIMAVERA 
 
                     //Integração do documento
-                    switch (CurrentDoc["DOCCateg"].ToString())
+                    switch (drDocType["DOCCateg"].ToString())
                     {
                         case "1"://STOCK
                             if (cDatabase.pGetParValue("CFGVersion_Number") == "2")
@@ -169,17 +169,17 @@ namespace ToPC
                         sCmdText = "";
                     if (sCmdText == "") return false;
                     i = 1;
-                    vSep = cStrings.sysExtractString(sCmdText, i, cStrings.sMSSSEP);
+                    sStatement = cStrings.sysExtractString(sCmdText, i, cStrings.sMSSSEP);
                     if (!cDatabase.ERP_BeginTransaction(out sMsg)) return false;
-                    while (vSep != "")
+                    while (sStatement != "")
                     {
-                        if (!cDatabase.ERP_RunQryNoResult(vSep, ref sMsg))
+                        if (!cDatabase.ERP_RunQryNoResult(sStatement, ref sMsg))
                         {
                             cDatabase.ERP_RollBackTransaction();
                             return false;
                         }
                         i++;
-                        vSep = cStrings.sysExtractString(sCmdText, i, cStrings.sMSSSEP);
+                        sStatement = cStrings.sysExtractString(sCmdText, i, cStrings.sMSSSEP);
                     }
                     if (!cDatabase.ERP_CommitTransaction(out sMsg))
                     {
@@ -188,7 +188,7 @@ namespace ToPC
                     }
                     return true;
                 case "12":
-                    switch (CurrentDoc["DOCCateg"].ToString())
+                    switch (drDocType["DOCCateg"].ToString())
                     {
                         case "1"://STOCK
                             return cSageRetail.pDocStock(drRecordToWork, dtLinhas, dtLotes, cDatabase.drCurrentSalesman, ref sMsg);
@@ -203,7 +203,7 @@ namespace ToPC
                             return true;
                     }
                 case "14":
-                    switch (CurrentDoc["DOCCateg"].ToString())
+                    switch (drDocType["DOCCateg"].ToString())
                     {
                         case "1":
                             return cSage50c.pDocStock(drRecordToWork, dtLinhas, dtLotes, cDatabase.drCurrentSalesman, sMSSProductVersion, ref sMsg);
@@ -223,7 +223,7 @@ namespace ToPC
                             return true;
                     }
                 case "15":
-                    switch (CurrentDoc["DOCCateg"].ToString())
+                    switch (drDocType["DOCCateg"].ToString())
                     {
                         case "1":
                         case "2":
@@ -235,7 +235,7 @@ namespace ToPC
                             return true;
                     }
                 case "13"://SENDYS
-                    switch (CurrentDoc["DOCCateg"].ToString())
+                    switch (drDocType["DOCCateg"].ToString())
                     {
                         case "2":
                             return cSendys.pDocEncomendas(drRecordToWork, dtLinhas, dtLotes, dtGrelhas,
@@ -267,8 +267,8 @@ namespace ToPC
             sMsg = "";
             string sCmdText = "";
             DataTable dtMotivos = null;
-            DataTable dtLoop = null;
-            string vSep;
+            DataTable dtMVD = null;
+            string sStatement;
             int i;
             switch (cDatabase.pGetParValue("CFGERPCode"))
             {
@@ -282,21 +282,21 @@ namespace ToPC
                     if (cDatabase.pGetParValue("CFGNaoIntegraVisitas") != "1")
                     {
                         dtMotivos = cDatabase.BO_RunQryWithResult("SELECT * FROM MSMTV WHERE MTVCOD = '" + dtItem["RTVTPV"].ToString().Replace("'", "''") + "' AND MTVTER IN(0," + cDatabase.iSyncTerminal + ")", out sMsg);
-                        dtLoop = cDatabase.BO_RunQryWithResult("SELECT * FROM MSMVD WHERE MVDTER IN (0," + cDatabase.iSyncTerminal + ") ORDER BY MVDCOD, MVDLIN", out sMsg);
+                        dtMVD = cDatabase.BO_RunQryWithResult("SELECT * FROM MSMVD WHERE MVDTER IN (0," + cDatabase.iSyncTerminal + ") ORDER BY MVDCOD, MVDLIN", out sMsg);
 
                         if (cDatabase.pGetParValue("CFGVersion_Number") == "2")
                         {
                             DataTable VIS = null;
                             if (TRFDataSet.Tables.IndexOf("VIS") >= 0)
                                 VIS = TRFDataSet.Tables["VIS"];
-                            return MSSPrimavera9.cPrimavera.pVisitas(dtItem, VIS, cDatabase.drCurrentSalesman, dtLoop, dtMotivos, cDatabase.iSyncTerminal, cDatabase.Drv_Database, sMSSProductVersion, ref sMsg);
+                            return MSSPrimavera9.cPrimavera.pVisitas(dtItem, VIS, cDatabase.drCurrentSalesman, dtMVD, dtMotivos, cDatabase.iSyncTerminal, cDatabase.Drv_Database, sMSSProductVersion, ref sMsg);
                         }
                         else
                         {
                             DataTable VIS = null;
                             if (TRFDataSet.Tables.IndexOf("VIS") >= 0)
                                 VIS = TRFDataSet.Tables["VIS"];
-                            return MSSPrimavera10.cPrimavera.pVisitas(dtItem, VIS, cDatabase.drCurrentSalesman, dtLoop, dtMotivos, cDatabase.iSyncTerminal, cDatabase.Drv_Database, sMSSProductVersion, ref sMsg);
+                            return MSSPrimavera10.cPrimavera.pVisitas(dtItem, VIS, cDatabase.drCurrentSalesman, dtMVD, dtMotivos, cDatabase.iSyncTerminal, cDatabase.Drv_Database, sMSSProductVersion, ref sMsg);
                         }
                     }
                     else
@@ -314,17 +314,17 @@ namespace ToPC
 
                         if (sCmdText == "") return false;
                         i = 1;
-                        vSep = cStrings.sysExtractString(sCmdText, i, cStrings.sMSSSEP);
+                        sStatement = cStrings.sysExtractString(sCmdText, i, cStrings.sMSSSEP);
                         if (!cDatabase.ERP_BeginTransaction(out sMsg)) return false;
-                        while (vSep != "")
+                        while (sStatement != "")
                         {
-                            if (!cDatabase.ERP_RunQryNoResult(vSep, ref sMsg))
+                            if (!cDatabase.ERP_RunQryNoResult(sStatement, ref sMsg))
                             {
                                 cDatabase.ERP_RollBackTransaction();
                                 return false;
                             }
                             i++;
-                            vSep = cStrings.sysExtractString(sCmdText, i, cStrings.sMSSSEP);
+                            sStatement = cStrings.sysExtractString(sCmdText, i, cStrings.sMSSSEP);
                         }
                         if (!cDatabase.ERP_CommitTransaction(out sMsg))
                         {
@@ -363,7 +363,7 @@ namespace ToPC
         {
             sMsg = "";
             string sCmdText = "";
-            string vSep;
+            string sStatement;
             int i;
             switch (cDatabase.pGetParValue("CFGERPCode"))
             {
@@ -403,17 +403,17 @@ namespace ToPC
                         sCmdText = cSageX3.pMSAgenda(dtItem, cDatabase.drCurrentSalesman, ref sMsg);
                         if (sCmdText == "") return false;
                         i = 1;
-                        vSep = cStrings.sysExtractString(sCmdText, i, cStrings.sMSSSEP);
+                        sStatement = cStrings.sysExtractString(sCmdText, i, cStrings.sMSSSEP);
                         if (!cDatabase.ERP_BeginTransaction(out sMsg)) return false;
-                        while (vSep != "")
+                        while (sStatement != "")
                         {
-                            if (!cDatabase.ERP_RunQryNoResult(vSep, ref sMsg))
+                            if (!cDatabase.ERP_RunQryNoResult(sStatement, ref sMsg))
                             {
                                 cDatabase.ERP_RollBackTransaction();
                                 return false;
                             }
                             i++;
-                            vSep = cStrings.sysExtractString(sCmdText, i, cStrings.sMSSSEP);
+                            sStatement = cStrings.sysExtractString(sCmdText, i, cStrings.sMSSSEP);
                         }
                         if (!cDatabase.ERP_CommitTransaction(out sMsg))
                         {

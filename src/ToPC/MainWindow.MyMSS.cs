@@ -25,8 +25,8 @@ namespace ToPC
             string reportingValues = "";
             string failedErrMsg = "";
             bool queryOk;
-            bool bMYMSLSMTP = false;
-            bool bMYMSLREP = false;
+            bool bSendEmail = false;
+            bool bSendPush = false;
             bool bSmtpSalesman = false;
             DataColumn column = null;
             try
@@ -153,7 +153,7 @@ namespace ToPC
                             foreach (DataRow row in tablePtr.Rows)
                             {
                                 terminalLineCount = 0;
-                                int iFieldLine = 0;
+                                int trfLineCount = 0;
                                 logFields = "";
                                 values = "";
                                 boReportingValues = "";
@@ -168,14 +168,14 @@ namespace ToPC
                                     }
                                     if (!(vendorCode != "" && (dataUsers != null)) || dataUsers.Rows.Count == 0)
                                     {
-                                        DataTable dataVnTemp = cDatabase.BO_RunQryWithResult("SELECT TEMVAL FROM MSTEM WHERE TEMPAR = 'VNDDFT'", out sErrMsg);
+                                        DataTable defaultVendor = cDatabase.BO_RunQryWithResult("SELECT TEMVAL FROM MSTEM WHERE TEMPAR = 'VNDDFT'", out sErrMsg);
                                         if (sErrMsg != "")
                                         {
                                             throw new Exception(sErrMsg);
                                         }
-                                        if (dataVnTemp != null && dataVnTemp.Rows.Count > 0)
+                                        if (defaultVendor != null && defaultVendor.Rows.Count > 0)
                                         {
-                                            vendorCode = dataVnTemp.Rows[0][0].ToString();
+                                            vendorCode = defaultVendor.Rows[0][0].ToString();
                                         }
                                         if (vendorCode == "")
                                         {
@@ -217,26 +217,26 @@ namespace ToPC
                                                 sUserDestino = vendorUser.Rows[0][0].ToString();
                                                 vendorUserAcl = vendorUser.Rows[0][1].ToString();
                                             }
-                                            DataTable vendorsPower = cDatabase.BO_RunQryWithResult("SELECT TEMVAL FROM MSTEM WHERE TEMPAR = 'DOCSTSINTEGRA'", out sErrMsg);
+                                            DataTable docStatusData = cDatabase.BO_RunQryWithResult("SELECT TEMVAL FROM MSTEM WHERE TEMPAR = 'DOCSTSINTEGRA'", out sErrMsg);
                                             if (sErrMsg != "")
                                             {
                                                 throw new Exception(sErrMsg);
                                             }
-                                            if (vendorsPower != null && vendorsPower.Rows.Count > 0)
+                                            if (docStatusData != null && docStatusData.Rows.Count > 0)
                                             {
-                                                docStatusIntegra = vendorsPower.Rows[0][0].ToString();
+                                                docStatusIntegra = docStatusData.Rows[0][0].ToString();
                                             }
                                             if (docStatusIntegra != "")
                                             {
-                                                vendorsPower = cDatabase.BO_RunQryWithResult("SELECT TEMVAL FROM MSTEM WHERE TEMPAR = 'DOCSTS_" + docStatusIntegra + "'", out sErrMsg);
+                                                docStatusData = cDatabase.BO_RunQryWithResult("SELECT TEMVAL FROM MSTEM WHERE TEMPAR = 'DOCSTS_" + docStatusIntegra + "'", out sErrMsg);
                                                 if (sErrMsg != "")
                                                 {
                                                     throw new Exception(sErrMsg);
                                                 }
-                                                if (vendorsPower != null && vendorsPower.Rows.Count > 0)
+                                                if (docStatusData != null && docStatusData.Rows.Count > 0)
                                                 {
-                                                    bMYMSLSMTP = cConversions.sysStringToInt(cStrings.sysExtractString(vendorsPower.Rows[0][0].ToString(), 2, cStrings.sMSSSEPACL)) == 1;
-                                                    bMYMSLREP = cConversions.sysStringToInt(cStrings.sysExtractString(vendorsPower.Rows[0][0].ToString(), 3, cStrings.sMSSSEPACL)) == 1;
+                                                    bSendEmail = cConversions.sysStringToInt(cStrings.sysExtractString(docStatusData.Rows[0][0].ToString(), 2, cStrings.sMSSSEPACL)) == 1;
+                                                    bSendPush = cConversions.sysStringToInt(cStrings.sysExtractString(docStatusData.Rows[0][0].ToString(), 3, cStrings.sMSSSEPACL)) == 1;
                                                 }
                                             }
                                         }
@@ -316,11 +316,11 @@ namespace ToPC
                                         if (TRFDataSet.Tables["DCL"] != null)
                                         {
                                             foundRows = TRFDataSet.Tables["DCL"].Select(string.Format(sFilter, "DCL", row["DCCEXR"].ToString(), row["DCCTPD"].ToString(), row["DCCSER"].ToString(), row["DCCNDC"].ToString()));
-                                            iFieldLine = foundRows.Length;
+                                            trfLineCount = foundRows.Length;
                                         }
-                                        if (terminalLineCount != iFieldLine)
+                                        if (terminalLineCount != trfLineCount)
                                         {
-                                            throw new Exception(string.Format("O nº de linhas geradas no terminal({0}) é diferente do nº de linhas que vai no TRF_B_A ({1}) (Documentos). DOC:{2} {3} {4}/{5} ", terminalLineCount.ToString(), iFieldLine.ToString(), row["DCCEXR"].ToString(), row["DCCTPD"].ToString(), row["DCCSER"].ToString(), row["DCCNDC"].ToString()));
+                                            throw new Exception(string.Format("O nº de linhas geradas no terminal({0}) é diferente do nº de linhas que vai no TRF_B_A ({1}) (Documentos). DOC:{2} {3} {4}/{5} ", terminalLineCount.ToString(), trfLineCount.ToString(), row["DCCEXR"].ToString(), row["DCCTPD"].ToString(), row["DCCSER"].ToString(), row["DCCNDC"].ToString()));
                                         }
                                     }
                                 }
@@ -508,8 +508,8 @@ namespace ToPC
                                             {
                                                 if (docStatusIntegra == cStrings.sysExtractString(aclValue, 53, cStrings.sMSSSEPACL))
                                                 {
-                                                    bMYMSLSMTP = false;
-                                                    bMYMSLREP = false;
+                                                    bSendEmail = false;
+                                                    bSendPush = false;
                                                 }
                                                 aclValue = cStrings.sysSetString(aclValue, 53, cStrings.sMSSSEPACL.ToString(), docStatusIntegra);
                                             }
@@ -737,24 +737,24 @@ namespace ToPC
                 }
                 if (cDatabase.BO_Commit(ref sErrMsg))
                 {
-                    if (bMYMSLSMTP | bMYMSLREP)
+                    if (bSendEmail | bSendPush)
                     {
-                        if (bMYMSLREP)
+                        if (bSendPush)
                         {
-                            DataTable dataMailInfo = cDatabase.BO_RunQryWithResult("SELECT TEMVAL FROM MSTEM WHERE TEMPAR = 'PUSH_SEND'", out sErrMsg);
+                            DataTable sendSetting = cDatabase.BO_RunQryWithResult("SELECT TEMVAL FROM MSTEM WHERE TEMPAR = 'PUSH_SEND'", out sErrMsg);
                             if (sErrMsg != "")
                             {
                                 throw new Exception(sErrMsg);
                             }
-                            if (dataMailInfo != null && dataMailInfo.Rows.Count > 0)
+                            if (sendSetting != null && sendSetting.Rows.Count > 0)
                             {
-                                bMYMSLREP = cConversions.sysStringToInt(dataMailInfo.Rows[0][0].ToString()) == 1;
+                                bSendPush = cConversions.sysStringToInt(sendSetting.Rows[0][0].ToString()) == 1;
                             }
                             else
                             {
-                                bMYMSLREP = false;
+                                bSendPush = false;
                             }
-                            if (bMYMSLREP)
+                            if (bSendPush)
                             {
                                 if (!bIsRetryingToPC)
                                 {
@@ -767,22 +767,22 @@ namespace ToPC
                                 MyMSSSendNotification(exercise, TPDDEST, destSeries, destDocNumber, docStatusIntegra, 2);
                             }
                         }
-                        if (bMYMSLSMTP)
+                        if (bSendEmail)
                         {
-                            DataTable dataMailInfo = cDatabase.BO_RunQryWithResult("SELECT TEMVAL FROM MSTEM WHERE TEMPAR = 'SMTP_SEND'", out sErrMsg); //smtp
+                            DataTable sendSetting = cDatabase.BO_RunQryWithResult("SELECT TEMVAL FROM MSTEM WHERE TEMPAR = 'SMTP_SEND'", out sErrMsg); //smtp
                             if (sErrMsg != "")
                             {
                                 throw new Exception(sErrMsg);
                             }
-                            if (dataMailInfo != null && dataMailInfo.Rows.Count > 0)
+                            if (sendSetting != null && sendSetting.Rows.Count > 0)
                             {
-                                bMYMSLSMTP = cConversions.sysStringToInt(dataMailInfo.Rows[0][0].ToString()) == 1;
+                                bSendEmail = cConversions.sysStringToInt(sendSetting.Rows[0][0].ToString()) == 1;
                             }
                             else
                             {
-                                bMYMSLSMTP = false;
+                                bSendEmail = false;
                             }
-                            if (bMYMSLSMTP)
+                            if (bSendEmail)
                             {
                                 MyMSSSendNotification(exercise, TPDDEST, destSeries, destDocNumber, docStatusIntegra, 1);
                             }

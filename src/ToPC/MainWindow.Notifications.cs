@@ -160,10 +160,10 @@ namespace ToPC
             {
                 cDatabase.pSetParValue("CFGCliEmpresa", dt.Rows[0][0].ToString());
 
-                int iZipCode = cConversions.sysStringToInt(dt.Rows[0][1].ToString());
-                if (iZipCode < 30)
+                int iDistrictCode = cConversions.sysStringToInt(dt.Rows[0][1].ToString());
+                if (iDistrictCode < 30)
                     cDatabase.pSetParValue("CFGIVALocal", "1");
-                else if (iZipCode >= 30 && iZipCode <= 40)
+                else if (iDistrictCode >= 30 && iDistrictCode <= 40)
                     cDatabase.pSetParValue("CFGIVALocal", "2");
                 else
                     cDatabase.pSetParValue("CFGIVALocal", "3");
@@ -237,13 +237,13 @@ namespace ToPC
 
         private static Assembly CurrentDomain_AssemblyResolvePRI(object sender, ResolveEventArgs args)
         {
-            string sAssemblyFolder;
+            string sAssemblyFile;
             AssemblyName assemblyName = new AssemblyName(args.Name);
-            sAssemblyFolder = System.IO.Path.Combine(cDatabase.pGetParValue("CFGPathAPI"),assemblyName.Name + ".dll");
+            sAssemblyFile = System.IO.Path.Combine(cDatabase.pGetParValue("CFGPathAPI"),assemblyName.Name + ".dll");
             
-            if (File.Exists(sAssemblyFolder) == false) return null;
+            if (File.Exists(sAssemblyFile) == false) return null;
 
-            return Assembly.LoadFile(sAssemblyFolder);
+            return Assembly.LoadFile(sAssemblyFile);
         }
 
         private string pGetEXR(out string sMsg)
@@ -362,7 +362,7 @@ namespace ToPC
             string sPushMsg = "";
             string sCompanyName = "";
             DataRow drDocCab = null;
-            int iAttachLayout = 0;
+            int iAttachTerminal = 0;
             int iGenAttachOnServer = 0;
 
 
@@ -472,11 +472,11 @@ namespace ToPC
 
                         dtLayout = cDatabase.BO_RunQryWithResult("SELECT TEMVAL FROM MSTEM WHERE TEMPAR = 'TERDFT'", out sMsg);
                         if (sMsg != "") throw new Exception(sMsg);
-                        if (dtLayout != null && dtLayout.Rows.Count > 0) iAttachLayout = cConversions.sysStringToInt(dtLayout.Rows[0][0].ToString());
+                        if (dtLayout != null && dtLayout.Rows.Count > 0) iAttachTerminal = cConversions.sysStringToInt(dtLayout.Rows[0][0].ToString());
 
                         if (sMsgAttachFile != "")
                         {
-                            sMsgAttachFile = CreateAttachmentDocument(sEXR, sTPD, sSER, iNDC, iAttachLayout, sMsgAttachFile, out sMsg);
+                            sMsgAttachFile = CreateAttachmentDocument(sEXR, sTPD, sSER, iNDC, iAttachTerminal, sMsgAttachFile, out sMsg);
                             if (sMsg != "") throw new Exception(sMsg);
                         }
                     }

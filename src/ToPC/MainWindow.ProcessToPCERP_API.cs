@@ -47,7 +47,7 @@ namespace ToPC
             string sErrMsg = "";
 
             bool bToPC = true;
-            string[] arrFilesTest = null;
+            string[] sLogSQLFiles = null;
 
             try
             {
@@ -215,17 +215,17 @@ namespace ToPC
                                             if (cDatabase.pGetParValue("CFGNotActive") == "1" && !bMYMSS)
                                             {
                                                 if (cDatabase.pGetParValue("CFGSendEmailWithLOGSQL") == "1")
-                                                    arrFilesTest = Directory.GetFiles(
+                                                    sLogSQLFiles = Directory.GetFiles(
                                                                             sTerFolder
                                                                                 + @"\ToPC", "LOGSQL*.*");
                                                 if (cDatabase.pGetParValue("CFGNotInfo") != "3")
                                                     if ((cDatabase.pGetParValue("CFGNotSync") == "1") ||
                                                             ((cDatabase.pGetParValue("CFGNotSync") == "2") &&
                                                              (cDatabase.iErrorCode > 0)) ||
-                                                            arrFilesTest != null)
+                                                            sLogSQLFiles != null)
                                                     {
                                                         cDatabase.pWriteException(cDatabase.iErrorCode.ToString()+"  1");
-                                                        SendEmailMsg(arrFilesTest);
+                                                        SendEmailMsg(sLogSQLFiles);
                                                     }
                                             }
                                         }
@@ -303,17 +303,17 @@ namespace ToPC
                                             if (cDatabase.pGetParValue("CFGNotActive") == "1" && !bMYMSS)
                                             {
                                                 if (cDatabase.pGetParValue("CFGSendEmailWithLOGSQL") == "1")
-                                                    arrFilesTest = Directory.GetFiles(
+                                                    sLogSQLFiles = Directory.GetFiles(
                                                                             sTerFolder
                                                                                 + @"\ToPC", "LOGSQL*.*");
                                                 if (cDatabase.pGetParValue("CFGNotInfo") != "3")
                                                     if ((cDatabase.pGetParValue("CFGNotSync") == "1") ||
                                                             ((cDatabase.pGetParValue("CFGNotSync") == "2") &&
                                                              (cDatabase.iErrorCode > 0)) ||
-                                                            arrFilesTest != null)
+                                                            sLogSQLFiles != null)
                                                     {
                                                         cDatabase.pWriteException(cDatabase.iErrorCode.ToString()+"  2");
-                                                        SendEmailMsg(arrFilesTest);
+                                                        SendEmailMsg(sLogSQLFiles);
                                                     }
                                                     
                                             }
@@ -392,17 +392,17 @@ namespace ToPC
                                             if (cDatabase.pGetParValue("CFGNotActive") == "1" && !bMYMSS)
                                             {
                                                 if (cDatabase.pGetParValue("CFGSendEmailWithLOGSQL") == "1")
-                                                    arrFilesTest = Directory.GetFiles(
+                                                    sLogSQLFiles = Directory.GetFiles(
                                                                             sTerFolder
                                                                                 + @"\ToPC", "LOGSQL*.*");
                                                 if (cDatabase.pGetParValue("CFGNotInfo") != "3")
                                                     if ((cDatabase.pGetParValue("CFGNotSync") == "1") ||
                                                             ((cDatabase.pGetParValue("CFGNotSync") == "2") &&
                                                              (cDatabase.iErrorCode > 0)) ||
-                                                            arrFilesTest != null)
+                                                            sLogSQLFiles != null)
                                                     {
                                                         cDatabase.pWriteException(cDatabase.iErrorCode.ToString()+"  11");
-                                                        SendEmailMsg(arrFilesTest);
+                                                        SendEmailMsg(sLogSQLFiles);
                                                     }
                                                     
                                             }
@@ -481,17 +481,17 @@ namespace ToPC
                                             if (cDatabase.pGetParValue("CFGNotActive") == "1" && !bMYMSS)
                                             {
                                                 if (cDatabase.pGetParValue("CFGSendEmailWithLOGSQL") == "1")
-                                                    arrFilesTest = Directory.GetFiles(
+                                                    sLogSQLFiles = Directory.GetFiles(
                                                                             sTerFolder
                                                                                 + @"\ToPC", "LOGSQL*.*");
                                                 if (cDatabase.pGetParValue("CFGNotInfo") != "3")
                                                     if ((cDatabase.pGetParValue("CFGNotSync") == "1") ||
                                                             ((cDatabase.pGetParValue("CFGNotSync") == "2") &&
                                                              (cDatabase.iErrorCode > 0)) ||
-                                                            arrFilesTest != null)
+                                                            sLogSQLFiles != null)
                                                     {
                                                         cDatabase.pWriteException(cDatabase.iErrorCode.ToString()+"  10");
-                                                        SendEmailMsg(arrFilesTest);
+                                                        SendEmailMsg(sLogSQLFiles);
                                                     }
                                                    
                                             }
@@ -602,17 +602,17 @@ namespace ToPC
                                             if (cDatabase.pGetParValue("CFGNotActive") == "1" && !bMYMSS)
                                             {
                                                 if (cDatabase.pGetParValue("CFGSendEmailWithLOGSQL") == "1")
-                                                    arrFilesTest = Directory.GetFiles(
+                                                    sLogSQLFiles = Directory.GetFiles(
                                                                             sTerFolder
                                                                                 + @"\ToPC", "LOGSQL*.*");
                                                 if (cDatabase.pGetParValue("CFGNotInfo") != "3")
                                                     if ((cDatabase.pGetParValue("CFGNotSync") == "1") ||
                                                             ((cDatabase.pGetParValue("CFGNotSync") == "2") &&
                                                              (cDatabase.iErrorCode > 0)) ||
-                                                            arrFilesTest != null)
+                                                            sLogSQLFiles != null)
                                                     {
                                                         cDatabase.pWriteException(cDatabase.iErrorCode.ToString()+"  9");
-                                                        SendEmailMsg(arrFilesTest);
+                                                        SendEmailMsg(sLogSQLFiles);
                                                     }
                                                    
                                             }
@@ -1007,17 +1007,17 @@ namespace ToPC
                                         if (cDatabase.pGetParValue("CFGNotActive") == "1" && !bMYMSS)
                                         {
                                             if (cDatabase.pGetParValue("CFGSendEmailWithLOGSQL") == "1")
-                                                arrFilesTest = Directory.GetFiles(
+                                                sLogSQLFiles = Directory.GetFiles(
                                                                         sTerFolder
                                                                             + @"\ToPC", "LOGSQL*.*");
                                             if (cDatabase.pGetParValue("CFGNotInfo") != "3")
                                                 if ((cDatabase.pGetParValue("CFGNotSync") == "1") ||
                                                         ((cDatabase.pGetParValue("CFGNotSync") == "2") &&
                                                          (cDatabase.iErrorCode > 0)) ||
-                                                        arrFilesTest != null)
+                                                        sLogSQLFiles != null)
                                                 {
                                                     cDatabase.pWriteException(cDatabase.iErrorCode.ToString() + " 8");
-                                                    SendEmailMsg(arrFilesTest);
+                                                    SendEmailMsg(sLogSQLFiles);
                                                 }
                                                 
                                         }
@@ -1097,17 +1097,17 @@ namespace ToPC
                                             if (cDatabase.pGetParValue("CFGNotActive") == "1" && !bMYMSS)
                                             {
                                                 if (cDatabase.pGetParValue("CFGSendEmailWithLOGSQL") == "1")
-                                                    arrFilesTest = Directory.GetFiles(
+                                                    sLogSQLFiles = Directory.GetFiles(
                                                                             sTerFolder
                                                                                 + @"\ToPC", "LOGSQL*.*");
                                                 if (cDatabase.pGetParValue("CFGNotInfo") != "3")
                                                     if ((cDatabase.pGetParValue("CFGNotSync") == "1") ||
                                                             ((cDatabase.pGetParValue("CFGNotSync") == "2") &&
                                                              (cDatabase.iErrorCode > 0)) ||
-                                                            arrFilesTest != null)
+                                                            sLogSQLFiles != null)
                                                     {
                                                         cDatabase.pWriteException(cDatabase.iErrorCode.ToString()+"  7");
-                                                        SendEmailMsg(arrFilesTest);
+                                                        SendEmailMsg(sLogSQLFiles);
                                                     }
                                                     
                                             }
@@ -1191,17 +1191,17 @@ namespace ToPC
                                         if (cDatabase.pGetParValue("CFGNotActive") == "1" && !bMYMSS)
                                         {
                                             if (cDatabase.pGetParValue("CFGSendEmailWithLOGSQL") == "1")
-                                                arrFilesTest = Directory.GetFiles(
+                                                sLogSQLFiles = Directory.GetFiles(
                                                                         sTerFolder
                                                                             + @"\ToPC", "LOGSQL*.*");
                                             if (cDatabase.pGetParValue("CFGNotInfo") != "3")
                                                 if ((cDatabase.pGetParValue("CFGNotSync") == "1") ||
                                                         ((cDatabase.pGetParValue("CFGNotSync") == "2") &&
                                                          (cDatabase.iErrorCode > 0)) ||
-                                                        arrFilesTest != null)
+                                                        sLogSQLFiles != null)
                                                 {
                                                     cDatabase.pWriteException(cDatabase.iErrorCode.ToString() + "  6");
-                                                    SendEmailMsg(arrFilesTest);
+                                                    SendEmailMsg(sLogSQLFiles);
                                                 }
                                         }
                                     }
@@ -1280,17 +1280,17 @@ namespace ToPC
                                         if (cDatabase.pGetParValue("CFGNotActive") == "1" && !bMYMSS)
                                         {
                                             if (cDatabase.pGetParValue("CFGSendEmailWithLOGSQL") == "1")
-                                                arrFilesTest = Directory.GetFiles(
+                                                sLogSQLFiles = Directory.GetFiles(
                                                                         sTerFolder
                                                                             + @"\ToPC", "LOGSQL*.*");
                                             if (cDatabase.pGetParValue("CFGNotInfo") != "3")
                                                 if ((cDatabase.pGetParValue("CFGNotSync") == "1") ||
                                                         ((cDatabase.pGetParValue("CFGNotSync") == "2") &&
                                                          (cDatabase.iErrorCode > 0)) ||
-                                                        arrFilesTest != null)
+                                                        sLogSQLFiles != null)
                                                 {
                                                     cDatabase.pWriteException(cDatabase.iErrorCode.ToString() + "  5");
-                                                    SendEmailMsg(arrFilesTest);
+                                                    SendEmailMsg(sLogSQLFiles);
                                                 }
                                         }
                                     }
@@ -1429,17 +1429,17 @@ namespace ToPC
                                             if (cDatabase.pGetParValue("CFGNotActive") == "1" && !bMYMSS)
                                             {
                                                 if (cDatabase.pGetParValue("CFGSendEmailWithLOGSQL") == "1")
-                                                    arrFilesTest = Directory.GetFiles(
+                                                    sLogSQLFiles = Directory.GetFiles(
                                                                             sTerFolder
                                                                                 + @"\ToPC", "LOGSQL*.*");
                                                 if (cDatabase.pGetParValue("CFGNotInfo") != "3")
                                                     if ((cDatabase.pGetParValue("CFGNotSync") == "1") ||
                                                             ((cDatabase.pGetParValue("CFGNotSync") == "2") &&
                                                              (cDatabase.iErrorCode > 0)) ||
-                                                            arrFilesTest != null)
+                                                            sLogSQLFiles != null)
                                                     {
                                                         cDatabase.pWriteException(cDatabase.iErrorCode.ToString()+"  4");
-                                                        SendEmailMsg(arrFilesTest);
+                                                        SendEmailMsg(sLogSQLFiles);
                                                     }
                                             }
                                         }

@@ -179,7 +179,7 @@ namespace ToPC
 
         void RunToPcBdsql(string sBackupFileName, bool bLoadAfterERP = false)
         {
-            int iOrder = 0, iStatus = 0, iBDSType = 0;
+            int iOrder = 0, iStatus = 0, iTerminalLines = 0;
             string sMessage = "", sQry = "", sLines = "", sValues = "";
             bool bOK;
             DataColumn dcTable = null;
@@ -380,7 +380,7 @@ namespace ToPC
                             {
                                 if (sysExtractString(dr["DCCACL"].ToString(), 46, sMSSSEPACL) != "")
                                 {
-                                    iBDSType = sysStringToInt(sysExtractString(dr["DCCACL"].ToString(), 46, sMSSSEPACL));
+                                    iTerminalLines = sysStringToInt(sysExtractString(dr["DCCACL"].ToString(), 46, sMSSSEPACL));
                                     string sFilter = "{0}EXR = '{1}' AND {0}TPD = '{2}' AND {0}SER = '{3}' AND {0}NDC = '{4}'";
 
                                     DataRow[] drLines = null;
@@ -392,8 +392,8 @@ namespace ToPC
                                     else
                                         iRowsCount = 0;
 
-                                    if (iBDSType != iRowsCount)
-                                        throw new Exception(string.Format("O nº de linhas geradas no terminal({0}) é diferente do nº de linhas que vai no TRF_B_A ({1}) (Documentos). DOC:{2} {3} {4}/{5} ", iBDSType.ToString(), iRowsCount.ToString(), dr["DCCEXR"].ToString(), dr["DCCTPD"].ToString(), dr["DCCSER"].ToString(), dr["DCCNDC"].ToString()));
+                                    if (iTerminalLines != iRowsCount)
+                                        throw new Exception(string.Format("O nº de linhas geradas no terminal({0}) é diferente do nº de linhas que vai no TRF_B_A ({1}) (Documentos). DOC:{2} {3} {4}/{5} ", iTerminalLines.ToString(), iRowsCount.ToString(), dr["DCCEXR"].ToString(), dr["DCCTPD"].ToString(), dr["DCCSER"].ToString(), dr["DCCNDC"].ToString()));
                                 }
                             }
 
@@ -401,7 +401,7 @@ namespace ToPC
                             {
                                 if (sysExtractString(dr["RCCACL"].ToString(), 15, sMSSSEPACL) != "")
                                 {
-                                    iBDSType = sysStringToInt(sysExtractString(dr["RCCACL"].ToString(), 15, sMSSSEPACL));
+                                    iTerminalLines = sysStringToInt(sysExtractString(dr["RCCACL"].ToString(), 15, sMSSSEPACL));
                                     string sFilter = "{0}EXR = '{1}' AND {0}TPD = '{2}' AND {0}SER = '{3}' AND {0}NDC = '{4}'";
 
                                     DataRow[] drLines = null;
@@ -413,8 +413,8 @@ namespace ToPC
                                     else
                                         iRowsCount = 0;
 
-                                    if (iBDSType != iRowsCount)
-                                        throw new Exception(string.Format("O nº de linhas geradas no terminal ({0}) é diferente do nº de linhas que vai no TRF_B_A ({1}) (Recibos). REC:{2} {3} {4}/{5}", iBDSType.ToString(), iRowsCount.ToString(), dr["RCCEXR"].ToString(), dr["RCCTPD"].ToString(), dr["RCCSER"].ToString(), dr["RCCNDC"].ToString()));
+                                    if (iTerminalLines != iRowsCount)
+                                        throw new Exception(string.Format("O nº de linhas geradas no terminal ({0}) é diferente do nº de linhas que vai no TRF_B_A ({1}) (Recibos). REC:{2} {3} {4}/{5}", iTerminalLines.ToString(), iRowsCount.ToString(), dr["RCCEXR"].ToString(), dr["RCCTPD"].ToString(), dr["RCCSER"].ToString(), dr["RCCNDC"].ToString()));
                                 }
                             }
 
@@ -426,7 +426,7 @@ namespace ToPC
                                 sLines += dcTable.ColumnName + " : " + dr[dcTable].ToString();
                             }
 
-                            int iColSize = 6, iColName = 3;
+                            int iColType = 6, iColName = 3;
                             string sColName = "";
                             sValues = "";
                             for (int i = 0; i < dt.Columns.Count; i++) // Nomes por extenso.
@@ -439,7 +439,7 @@ namespace ToPC
                                 dcTable = dt.Columns[i];
                                 if (sValues != "") sValues += ", ";
                                 // Fixed Values.
-                                if (dvFieldsDefs[i].Row[iColSize].ToString() == "NUM")
+                                if (dvFieldsDefs[i].Row[iColType].ToString() == "NUM")
                                 {
                                     sValues += sysStringToDouble(dr[dcTable].ToString()).ToString().Replace(",", ".");
                                 }
@@ -523,10 +523,10 @@ namespace ToPC
                                 sTmp = sMessage;
                                 if (!bIsRetryingToPC)
                                 {
-                                    string sFilePath = "";
-                                    sFilePath += pCreateTRFLine(dvFieldsDefs, "A", dt.TableName, dr, 1, false) + "\r\n";
+                                    string sTRFLine = "";
+                                    sTRFLine += pCreateTRFLine(dvFieldsDefs, "A", dt.TableName, dr, 1, false) + "\r\n";
 
-                                    pSetLogStatus(sLogStamp, LogStatus.Error, sMessage + "\r\n" + String.Format(sQry, sValues), sFilePath, ref sMessage);
+                                    pSetLogStatus(sLogStamp, LogStatus.Error, sMessage + "\r\n" + String.Format(sQry, sValues), sTRFLine, ref sMessage);
                                 }
                                 else
                                     pAddLog(iSyncTerminal, sLogStamp, "RETRY_TOPC", sMessage, "", LogStatus.Error, iOrder, iLogType, ref sMessage);

@@ -27,7 +27,7 @@ namespace ToPC
             string sMutexName = "MSSDRIVERV4_TOPC";
             int iRetVal = 0;
             string sRetVal = "";
-            string sConnectionString;
+            string sSQLExtra;
             string sFileProcessed;
             string sBackupFile;
 
@@ -401,15 +401,15 @@ namespace ToPC
                     {
                         #region MYMSS
 
-                        DataTable dtbCONTA = cDatabase.BO_RunQryWithResult("SELECT TEMPAR, TEMVAL, ISNULL((SELECT T2.TEMVAL FROM MSTEM T2 WHERE T2.TEMUSM = " +
+                        DataTable dtbMyMSS = cDatabase.BO_RunQryWithResult("SELECT TEMPAR, TEMVAL, ISNULL((SELECT T2.TEMVAL FROM MSTEM T2 WHERE T2.TEMUSM = " +
                                                                     cStrings.sysQuotedStr(cDatabase.sUser) + " AND T2.TEMPAR = 'TERDESTU'),'-1') AS 'TERDESTU' " +
                                                                     "FROM MSTEM WHERE TEMPAR IN('TERDFT', 'TERDEST', 'TPDDEST', 'TPDMYM')", out sRetVal);
                         if (sRetVal != "")
                             throw new Exception(sRetVal);
 
-                        if (dtbCONTA != null && dtbCONTA.Rows.Count > 0)
+                        if (dtbMyMSS != null && dtbMyMSS.Rows.Count > 0)
                         {
-                            foreach (DataRow dtr in dtbCONTA.Rows)
+                            foreach (DataRow dtr in dtbMyMSS.Rows)
                             {
                                 TEMDESTU = dtr[2].ToString();
 
@@ -528,13 +528,13 @@ namespace ToPC
                     //SQL Server Y
                     if (cDatabase.pGetParValue("CFGERPCode") != "6") //Em tipo 6 como é o TRF que vai para o ERP não podemos fazer isto.
                     {
-                        bool bLoadType = false; //Carregar SDF usando TRF_B_A 
+                        bool bLoadAfterERP = false; //Carregar SDF usando TRF_B_A 
                         if (cDatabase.pGetParValue("CFGERPCode") != "3" && cDatabase.pGetParValue("CFGERPCode") != "8" && cDatabase.pGetParValue("CFGERPCode") != "10")
-                            bLoadType = true; //Carregar SDF usando SDF
+                            bLoadAfterERP = true; //Carregar SDF usando SDF
 
                         if (bFixFormat)
                         {
-                            if (!pLoadTRF(out sRetVal, bLoadType))//Carregar os dados para o dataset
+                            if (!pLoadTRF(out sRetVal, bLoadAfterERP))//Carregar os dados para o dataset
                             {
                                 if (!bIsRetryingToPC)
                                     cDriver.pAddLog(cDatabase.iSyncTerminal, sLogStamp, String.Format(GetResourceString("ErrMsg_ReadTRF"), sRetVal),
@@ -556,7 +556,7 @@ namespace ToPC
                         {
                             if (cDatabase.Trf_Database.bConnected)
                                 cDatabase.Trf_Database.CloseDatabase();
-                            if (!pLoadSDF(sFileProcessed, out sRetVal, bLoadType))//Carregar os dados para o dataset
+                            if (!pLoadSDF(sFileProcessed, out sRetVal, bLoadAfterERP))//Carregar os dados para o dataset
                             {
                                 if (!bIsRetryingToPC)
                                     cDriver.pAddLog(cDatabase.iSyncTerminal, sLogStamp, String.Format(GetResourceString("ErrMsg_ReadTRF"), sRetVal),
@@ -630,19 +630,19 @@ namespace ToPC
                     while (iCounterSQLManager < 99) //Para já tem 99 para ver como se irá comportar e ler do SQLManager processos até 99
                     {
                         // Variáveis para a correr um executável / script
-                        string sFileOutput = "";
-                        string sFileOutput2 = "";
+                        string sStdError = "";
+                        string sStdOutput = "";
 
                         //Preencher a string de conexão para poder comunicar com a BD
-                        sConnectionString = cDatabase.pGetParValue("CFGSQLToPC" + iCounterSQLManager.ToString("D2"));
+                        sSQLExtra = cDatabase.pGetParValue("CFGSQLToPC" + iCounterSQLManager.ToString("D2"));
                         //Alterar plicas por plicas dupla, dado o xml não aceitar as plicas simples assim no servidor tem de ser colocadas plicas duplas e são convertidas pela terminal
-                        sConnectionString = sConnectionString.Replace("''", "'");
+                        sSQLExtra = sSQLExtra.Replace("''", "'");
                         //Qry Leitura
-                        sConnectionString = sConnectionString.Replace("[CLIFILSEP]", "'" + cDatabase.pGetParValue("CFGCliSeparator") + "'"); //Trocar o separador por algo dinamico
+                        sSQLExtra = sSQLExtra.Replace("[CLIFILSEP]", "'" + cDatabase.pGetParValue("CFGCliSeparator") + "'"); //Trocar o separador por algo dinamico
                         //Trocar o terminal na query
-                        sConnectionString = sConnectionString.Replace("[TERMINALID]", cDatabase.iSyncTerminal.ToString()); //Trocar o terminal por algo dinamico
+                        sSQLExtra = sSQLExtra.Replace("[TERMINALID]", cDatabase.iSyncTerminal.ToString()); //Trocar o terminal por algo dinamico
 
-                        if (cStrings.sysExtractString(sConnectionString, 1, "#") == "")   //Se a query for vazia acaba o ciclo
+                        if (cStrings.sysExtractString(sSQLExtra, 1, "#") == "")   //Se a query for vazia acaba o ciclo
                             break;
 
                         //Log antes do processamento
@@ -659,21 +659,21 @@ namespace ToPC
                         }
 
                         //Obter o script a correr e atribuir a uma variavel programa'
-                        string sServer = cStrings.sysExtractString(sConnectionString, 1, cStrings.sMSSSEP2);
+                        string sCommand = cStrings.sysExtractString(sSQLExtra, 1, cStrings.sMSSSEP2);
 
-                        string sErpQRYExtra = cStrings.sysExtractString(sConnectionString, 2, cStrings.sMSSSEP2);
-                        if (sErpQRYExtra != "3")
+                        string sSQLExtraType = cStrings.sysExtractString(sSQLExtra, 2, cStrings.sMSSSEP2);
+                        if (sSQLExtraType != "3")
                         {
-                            if (sErpQRYExtra == "2" && cDatabase.pGetParValue("CFGToPCUseDBStandard") == "0")
+                            if (sSQLExtraType == "2" && cDatabase.pGetParValue("CFGToPCUseDBStandard") == "0")
                             {
                                 iCounterSQLManager++;
                                 continue;
                             }
 
                             //Identificar se é ERP ou STD para trocar as keywords     
-                            sServer = cDriver.pCheckKeywords(cDatabase.drCurrentSalesman, sServer, "", 0, 0 ,cDatabase.iSyncTerminal, false, false);
+                            sCommand = cDriver.pCheckKeywords(cDatabase.drCurrentSalesman, sCommand, "", 0, 0 ,cDatabase.iSyncTerminal, false, false);
 
-                            if (sErpQRYExtra == "1") //ERP
+                            if (sSQLExtraType == "1") //ERP
                             {
                                 if (!cDatabase.ERP_Connected)
                                     if (!cDatabase.ERP_Connect(ref sRetVal))
@@ -694,14 +694,14 @@ namespace ToPC
                                         pEndProcess(iRetVal);
                                     }
 
-                                if (!cDatabase.ERP_RunQryNoResult(sServer, ref sRetVal))
+                                if (!cDatabase.ERP_RunQryNoResult(sCommand, ref sRetVal))
                                 {
                                     if (!bIsRetryingToPC)
                                         cDriver.pAddLog(cDatabase.iSyncTerminal, sLogStamp, string.Format(GetResourceString("ErrMsg_ExecSQLToPCExtra"), iCounterSQLManager.ToString()),
-                                            sServer + "\r\n" + sRetVal, "", cDatabase.LogStatus.eError, 0, cDatabase.iLogType, ref sRetVal, "", "", "", 0, 0);
+                                            sCommand + "\r\n" + sRetVal, "", cDatabase.LogStatus.eError, 0, cDatabase.iLogType, ref sRetVal, "", "", "", 0, 0);
                                     else
                                         cDriver.pAddLog(cDatabase.iSyncTerminal, sLogStamp, "RETRY_TOPC",
-                                            sServer + "\r\n" + sRetVal, "", cDatabase.LogStatus.eError, 0, cDatabase.iLogType, ref sRetVal, "", "", "", 0, 0);
+                                            sCommand + "\r\n" + sRetVal, "", cDatabase.LogStatus.eError, 0, cDatabase.iLogType, ref sRetVal, "", "", "", 0, 0);
 
                                     if (sRetVal != "")
                                     {
@@ -736,14 +736,14 @@ namespace ToPC
                                     pEndProcess(iRetVal);
                                 }
 
-                                if (!cDatabase.STD_RunQryNoResult(sServer, ref sRetVal))
+                                if (!cDatabase.STD_RunQryNoResult(sCommand, ref sRetVal))
                                 {
                                     if (!bIsRetryingToPC)
                                         cDriver.pAddLog(cDatabase.iSyncTerminal, sLogStamp, string.Format(GetResourceString("ErrMsg_ExecSQLToPCExtra"), iCounterSQLManager.ToString()),
-                                            sServer + "\r\n" + sRetVal, "", cDatabase.LogStatus.eError, 0, cDatabase.iLogType, ref sRetVal, "", "", "", 0, 0);
+                                            sCommand + "\r\n" + sRetVal, "", cDatabase.LogStatus.eError, 0, cDatabase.iLogType, ref sRetVal, "", "", "", 0, 0);
                                     else
                                         cDriver.pAddLog(cDatabase.iSyncTerminal, sLogStamp, "RETRY_TOPC",
-                                            sServer + "\r\n" + sRetVal, "", cDatabase.LogStatus.eError, 0, cDatabase.iLogType, ref sRetVal, "", "", "", 0, 0);
+                                            sCommand + "\r\n" + sRetVal, "", cDatabase.LogStatus.eError, 0, cDatabase.iLogType, ref sRetVal, "", "", "", 0, 0);
                                     if (sRetVal != "")
                                     {
                                         cDatabase.pSetParValue("CFGStopOnError", "1");
@@ -761,10 +761,10 @@ namespace ToPC
                         {
                             try
                             {
-                                sServer = cDriver.pCheckKeywords(cDatabase.drCurrentSalesman, sServer, "", 0, 0, cDatabase.iSyncTerminal, false, false);
+                                sCommand = cDriver.pCheckKeywords(cDatabase.drCurrentSalesman, sCommand, "", 0, 0, cDatabase.iSyncTerminal, false, false);
                                 string sFilePath;
-                                string sArgumentsMine;
-                                pGetFile_ArgsFromCommand(sServer, out sFilePath, out sArgumentsMine);
+                                string sArguments;
+                                pGetFile_ArgsFromCommand(sCommand, out sFilePath, out sArguments);
 
                                 Process procInternal = new Process();
                                 procInternal.StartInfo.UseShellExecute = false;
@@ -772,24 +772,24 @@ namespace ToPC
                                 procInternal.StartInfo.RedirectStandardOutput = true;
 
                                 procInternal.StartInfo.FileName = sFilePath;
-                                procInternal.StartInfo.Arguments = sArgumentsMine;
+                                procInternal.StartInfo.Arguments = sArguments;
 
                                 procInternal.Start();
                                 var tskOutput = procInternal.StandardOutput.ReadToEndAsync();
-                                sFileOutput = procInternal.StandardError.ReadToEnd();
-                                sFileOutput2 = tskOutput.Result;
+                                sStdError = procInternal.StandardError.ReadToEnd();
+                                sStdOutput = tskOutput.Result;
 
                                 procInternal.WaitForExit();
 
                                 int iExitCode = procInternal.ExitCode; //Confirmar error code no ficheiro
                                 if (iExitCode != 0)
-                                    throw new Exception(iExitCode.ToString() + " - " + sFileOutput);
+                                    throw new Exception(iExitCode.ToString() + " - " + sStdError);
                             }
                             catch (Exception e)
                             {
                                 if (!bIsRetryingToPC)
                                     cDriver.pAddLog(cDatabase.iSyncTerminal, sLogStamp, string.Format(GetResourceString("ErrMsg_ExecSQLToPCExtra"), iCounterSQLManager.ToString()),
-                                        e.Message, sFileOutput2 + sFileOutput, cDatabase.LogStatus.eError, 0, cDatabase.iLogType, ref sRetVal, "", "", "", 0, 0);
+                                        e.Message, sStdOutput + sStdError, cDatabase.LogStatus.eError, 0, cDatabase.iLogType, ref sRetVal, "", "", "", 0, 0);
                                 else
                                     cDriver.pAddLog(cDatabase.iSyncTerminal, sLogStamp, "RETRY_TOPC",
                                         e.Message, "", cDatabase.LogStatus.eError, 0, cDatabase.iLogType, ref sRetVal, "", "", "", 0, 0);
@@ -809,7 +809,7 @@ namespace ToPC
                         if (!bIsRetryingToPC)
                         {
                             cDriver.pAddLog(cDatabase.iSyncTerminal, sLogStamp, string.Format(GetResourceString("InfMsg_SQLExtraToPCEnd"), iCounterSQLManager.ToString()),
-                                "", sFileOutput2 + sFileOutput, cDatabase.LogStatus.eInfo, 0, cDatabase.iLogType, ref sRetVal, "", "", "", 0, 0); //Log tudo ok
+                                "", sStdOutput + sStdError, cDatabase.LogStatus.eInfo, 0, cDatabase.iLogType, ref sRetVal, "", "", "", 0, 0); //Log tudo ok
                             if (sRetVal != "")
                             {
                                 cDatabase.pSetParValue("CFGStopOnError", "1");

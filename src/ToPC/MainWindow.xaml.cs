@@ -143,7 +143,7 @@ namespace ToPC
             ArrayList bArrayTRF = new ArrayList();
             object[] aKeysTRF;
             DataRow drTRF;
-            int iCount, cCount;
+            int iCount, iKeyCount;
             int filePos = 0, lastPos = 0;
             string searchStr = "";
             string sRTyp;
@@ -199,7 +199,7 @@ namespace ToPC
                                 if (searchStr.IndexOf("'") >= 0)
                                     searchStr = searchStr.Replace("'", "''");
                             }
-                            cCount = 0;
+                            iKeyCount = 0;
                             for (int j = 0; j < TRFDataSet.Tables[sTable].Columns.Count - 1; j++)
                             {
                                 if (rLine.Table.Columns[j].DataType.ToString() == "System.Decimal")
@@ -207,10 +207,10 @@ namespace ToPC
                                 else
                                     rLine[j] = cStrings.sysExtractString(searchStr, j + 1, cStrings.sMSSSEP);
                                 if (TRFDataSet.Tables[sTable].PrimaryKey.Contains(TRFDataSet.Tables[sTable].Columns[j]))
-                                    cCount++;
+                                    iKeyCount++;
                             }
 
-                            aKeysTRF = new object[cCount];
+                            aKeysTRF = new object[iKeyCount];
 
                             iCount = 0;
                             for (int j = 0; j < TRFDataSet.Tables[sTable].Columns.Count - 1; j++)
@@ -346,15 +346,15 @@ namespace ToPC
             else
                 sMask = "TRF_B_M";
 
-            List<string[]> sealedTRF = new List<string[]>();
+            List<string[]> aTRFFiles = new List<string[]>();
             var files = Directory.GetFiles(sTerFolder + "\\ToPC", "*" + sMask + "_*.sdf", SearchOption.TopDirectoryOnly);
 
             for (int i = 0; i <= files.Length - 1; i++)
             {
-                sealedTRF.Add(new string[] { cStrings.sysExtractString(files[i].Replace("E" + sMask, sMask), 2, sMask), files[i] });
+                aTRFFiles.Add(new string[] { cStrings.sysExtractString(files[i].Replace("E" + sMask, sMask), 2, sMask), files[i] });
             }
 
-            string[][] result = (from entry in sealedTRF orderby entry[0] select entry).ToArray();
+            string[][] result = (from entry in aTRFFiles orderby entry[0] select entry).ToArray();
 
             for (int i = 0; i <= result.Length - 1; i++)
             {

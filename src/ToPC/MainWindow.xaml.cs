@@ -140,7 +140,6 @@ namespace ToPC
         private Boolean pLoadTRF(out string sMsg, Boolean bLoadAfterERP = false)
         {
             string sFileString;
-            ArrayList bArrayTRF = new ArrayList();
             object[] aKeysTRF;
             DataRow drTRF;
             int iCount, iKeyCount;

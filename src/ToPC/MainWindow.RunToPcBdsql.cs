@@ -46,7 +46,7 @@ namespace ToPC
             {
                 if ((pGetParValue("CFGNotActive") == "1") && !bMYMSS)
                 {
-                    if (pGetParValue("CFGSendEmailWithLOGSQL") == "1")
+                    if ((pGetParValue("CFGSendEmailWithLOGSQL") == "1") && (sTerFolder != null))
                         sLogSQLFiles = Directory.GetFiles(sTerFolder + "\\ToPC", "LOGSQL*.*");
 
                     if (pGetParValue("CFGNotInfo") != "3")
